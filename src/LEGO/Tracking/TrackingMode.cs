@@ -1,0 +1,12 @@
+namespace LEGO.Tracking
+{
+	/// <summary>
+	/// How much analytics is collected.
+	/// </summary>
+	public enum TrackingMode
+	{
+		Full,
+		Lite,
+		Off
+	}
+}

@@ -1,0 +1,33 @@
+using UnityEngine;
+
+namespace SmartWebBrowser
+{
+	public class WebBrowser 
+	{
+		public static void LaunchUrl(string url)
+		{
+			// Each using releases its Java reference once launchUrl returns, in reverse order of
+			// creation.
+			using (var advertisingClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
+			using (var activity = advertisingClass.GetStatic<AndroidJavaObject>("currentActivity"))
+			using (var chromeTabClass = new AndroidJavaObject("android.support.customtabs.CustomTabsIntent$Builder"))
+			using (var customTabInstance = chromeTabClass.Call<AndroidJavaObject>("build"))
+			using (var uriClass = new AndroidJavaClass("android.net.Uri"))
+			using (var uriObj = uriClass.CallStatic<AndroidJavaObject>("parse", url))
+			{
+				Debug.Log("URL = " + url);
+				// The current activity is the context the tab opens from.
+				customTabInstance.Call("launchUrl", activity, uriObj);
+			}
+		}
+
+		public static void Open(string url)
+		{
+			LaunchUrl(url);
+		}
+
+		public static void DismissNativeView()
+		{
+		}
+	}
+}
