@@ -1,0 +1,18 @@
+// Stand-in for the Unity engine's Ray (UnityEngine): a start point and a unit direction.
+namespace UnityEngine
+{
+    public partial struct Ray
+    {
+        private Vector3 m_Origin;
+        private Vector3 m_Direction;
+
+        public Ray(Vector3 origin, Vector3 direction)
+        {
+            m_Origin = origin;
+            m_Direction = direction.normalized;
+        }
+
+        public Vector3 origin => m_Origin;
+        public Vector3 direction => m_Direction;
+    }
+}
