@@ -76,7 +76,7 @@ namespace LEGO.DBIX {
 			AudioUtils.PlayASound(_toggleEOPSource, _dbixAudioData.toggleEOPClip, true);
 		}
 
-		public void PlayNextOrBackStepSound(bool isNextStep, bool usePitch)
+		public void PlayNextOrBackStepSound(bool isNextStep = true, bool usePitch = false)
 		{
 			if(isNextStep)
 			{

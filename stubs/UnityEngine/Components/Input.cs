@@ -1,6 +1,13 @@
-// Stand-in for the Unity engine's Input, Touch and TouchPhase (UnityEngine): only the members this project calls.
+// Stand-in for the Unity engine's Input, Touch, TouchPhase and KeyCode (UnityEngine): only the members this project calls.
+using System.Collections.Generic;
+
 namespace UnityEngine
 {
+    public enum KeyCode
+    {
+        Escape = 27
+    }
+
     public enum TouchPhase
     {
         Began,
@@ -25,6 +32,8 @@ namespace UnityEngine
         private static Touch[] _touches = new Touch[0];
         private static readonly bool[] _held = new bool[3];
         private static readonly bool[] _down = new bool[3];
+        private static readonly HashSet<KeyCode> _keysHeld = new HashSet<KeyCode>();
+        private static readonly HashSet<KeyCode> _keysDown = new HashSet<KeyCode>();
 
         public static bool multiTouchEnabled { get; set; } = true;
         public static Vector3 mousePosition { get; private set; }
@@ -32,12 +41,28 @@ namespace UnityEngine
 
         public static bool GetMouseButtonDown(int button) => _down[button];
 
+        public static bool GetKeyDown(KeyCode key) => _keysDown.Contains(key);
+
         // Host: moves the pointer to POSITION with BUTTON held or released.
         public static void SetMouse(Vector3 position, int button, bool pressed)
         {
             mousePosition = position;
             _down[button] |= pressed && !_held[button];
             _held[button] = pressed;
+            Watch();
+        }
+
+        // Host: presses or releases KEY (Escape is the device back button).
+        public static void SetKey(KeyCode key, bool pressed)
+        {
+            if (pressed && _keysHeld.Add(key))
+            {
+                _keysDown.Add(key);
+            }
+            if (!pressed)
+            {
+                _keysHeld.Remove(key);
+            }
             Watch();
         }
 
@@ -57,6 +82,7 @@ namespace UnityEngine
         private static void EndFrame()
         {
             System.Array.Clear(_down);
+            _keysDown.Clear();
             _touches = System.Array.FindAll(_touches, t => t.phase != TouchPhase.Ended && t.phase != TouchPhase.Canceled);
             for (int i = 0; i < _touches.Length; i++)
             {

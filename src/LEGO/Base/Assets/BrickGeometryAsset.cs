@@ -25,9 +25,9 @@ namespace LEGO.Base.Assets
         public Texture2D ShellNormalMap { get; set; }
 
         /// <summary>
-        /// Wraps geometry that is already loaded, such as a sticker's.
+        /// Wraps geometry that is already loaded, such as a sticker's; it is found by its object's name.
         /// </summary>
-        public BrickGeometryAsset(GameObject go) : base(null)
+        public BrickGeometryAsset(GameObject go) : base(new AssetArgs { ID = go?.name ?? "" })
         {
             FbxGeom = go;
             EntityStatus = EntityStatus.Complete;

@@ -10,7 +10,10 @@ namespace LEGO.Base.Assets
     {
         public Texture2D Decoration { get; set; }
 
-        public DecorationAsset(Texture2D deco) : base(null)
+        /// <summary>
+        /// Wraps an image that is already loaded; it is found by the image's name.
+        /// </summary>
+        public DecorationAsset(Texture2D deco) : base(new AssetArgs { ID = deco?.name ?? "" })
         {
             Decoration = deco;
             EntityStatus = EntityStatus.Complete;

@@ -90,7 +90,7 @@ namespace LEGO.DBIX.UI.EOP
 		/// A reset that is already running is not restarted. An inactive object cannot run a
 		/// coroutine, so it snaps back at once.
 		/// </summary>
-		public void ResetRotation(bool animated)
+		public void ResetRotation(bool animated = true)
 		{
 			float duration = (animated ? 0.4f : 0);
 			if (gameObject.activeInHierarchy)

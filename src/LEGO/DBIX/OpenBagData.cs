@@ -1,0 +1,20 @@
+using UnityEngine;
+using LEGO.DBIX.UI;
+
+namespace LEGO.DBIX
+{
+    /// <summary>
+    /// The objects of the open-bag scene, shared between OpenBag and the bag's ColorBagContents,
+    /// which registers them in its Awake.
+    /// </summary>
+    [CreateAssetMenu(menuName = "DATA/Open Bag Data")]
+    public class OpenBagData : ScriptableObject
+    {
+        public ColorBagContents colorBagContents;
+        public GameObject bagOpenInstance;
+        public GameObject bagOpenFXInstance;
+        public SkinnedMeshRenderer bagRenderer;
+        public StepCameraSO bagCameraLink;
+        public BagNumberGeneratorLink bagNumberGeneratorLink;
+    }
+}
