@@ -34,6 +34,12 @@ public class SettingsManager : MonoBehaviour
         mainSettingsPanel.SetActive(true);
         adultPanel.SetActive(false);
         confirmPanel.SetActive(false);
+        Messenger.AddListener("msgDeleteProgressReq", OpenConfirm);
+    }
+
+    void OnDisable()
+    {
+        Messenger.RemoveListener("msgDeleteProgressReq", OpenConfirm);
     }
 
     public void OnAdultsPressed()
@@ -45,7 +51,7 @@ public class SettingsManager : MonoBehaviour
     public void OnMathProblemAnswered(Result result)
     {
         // Only a Yes result opens the adult panel; any other answer leaves the screen as it was.
-        if (result == Result.Yes)
+        if (result == Result.IsParent)
         {
             adultPanel.SetActive(true);
         }
@@ -61,6 +67,14 @@ public class SettingsManager : MonoBehaviour
         // This clears every PlayerPrefs key the app stores, not just mission progress.
         PlayerPrefs.DeleteAll();
         CloseConfirm();
+    }
+
+    /// <summary>
+    /// Answers the delete-progress request: the deletion waits for confirmation.
+    /// </summary>
+    void OpenConfirm()
+    {
+        confirmPanel.SetActive(true);
     }
 
     public void CloseConfirm()

@@ -98,7 +98,8 @@ namespace Player
 
         /// <summary>
         /// The stand-in's screen: the active objects with their texts, images, buttons and cameras, then
-        /// the controls of the last IMGUI pass.
+        /// the controls of the last IMGUI pass. Canvas objects off the screen (a popup waiting below
+        /// it) are left out with their children.
         /// </summary>
         public static string Show()
         {
@@ -110,9 +111,24 @@ namespace Player
             return text.ToString();
         }
 
+        /// <summary>
+        /// A canvas covers the screen wherever its object is, so a canvas object's screen point is
+        /// its offset from its canvas, from the middle of the screen.
+        /// </summary>
+        private static bool OffScreen(Transform transform)
+        {
+            Canvas canvas = transform.GetComponentInParent<Canvas>();
+            if (canvas == null)
+                return false;
+            Vector3 offset = transform.position - canvas.transform.position;
+            return !new Rect(0f, 0f, Screen.width, Screen.height).Contains(new Vector2(Screen.width / 2f + offset.x, Screen.height / 2f + offset.y));
+        }
+
         private static void Show(Transform transform, int depth, StringBuilder text)
         {
             var go = transform.gameObject;
+            if (OffScreen(transform))
+                return;
             text.Append(new string(' ', depth * 2)).Append(go.name);
             foreach (var label in go.GetComponents<Text>())
                 text.Append(" text=\"").Append(label.text).Append('"');

@@ -157,7 +157,7 @@ namespace SpaceApp
 
 		public void TrackCustom(string statename, string[] keys, string[] values)
 		{
-			LegoRoot.Instance.trackingService.TrackCustom(statename, Utils.PackToDictionary(keys, values));
+			LegoRoot.Instance.trackingService.TrackCustom(statename, LEGO.Base.Utils.PackToDictionary(keys, values));
 		}
 
 		public void OnDBIXExit()

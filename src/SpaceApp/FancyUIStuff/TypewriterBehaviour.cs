@@ -38,7 +38,7 @@ namespace SpaceApp.FancyUIStuff
         void OnDisable()
         {
             StopAllCoroutines();
-            textField.text = "";
+            textField.text = text;
         }
 
         IEnumerator DisplayText()

@@ -49,8 +49,8 @@ namespace SpaceApp.Models {
 			title = detail.intro.title;
 
 			StuffLoaded = 0;
-			// With 5 screens the total is 8; video, camera and image screens count once, badge
-			// screens twice.
+			// With 5 screens the total is 8; each screen counts once, and this class once when
+			// SetData has gone through every screen.
 			StuffToLoad = detail.screens.Count + 3; // +1 = preview, +1 = reward/icon, +1 = this class
 
 			Singleton<WebRequests>.Instance.GetImage(detail.intro.image, (sprite) => {
@@ -120,7 +120,6 @@ namespace SpaceApp.Models {
 						imageWithText[imageIndex] = sprite;
 						++StuffLoaded;
 					});
-					++StuffLoaded;
 					continue;
 				}
 
@@ -158,6 +157,7 @@ namespace SpaceApp.Models {
 					});
 				}
 			}
+			++StuffLoaded;
 		}
     }
 

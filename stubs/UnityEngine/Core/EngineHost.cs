@@ -37,6 +37,15 @@ namespace UnityEngine
 
         public static void RegisterScene(string name, Action build) => sceneBuilders[name] = build;
 
+        // A prefab asset for scene builders: an object outside every scene that gets no messages
+        // and outlives scene loads; Instantiate copies it, active or not as the prefab is.
+        public static GameObject Prefab(string name, bool active = true)
+        {
+            var go = new GameObject(name) { activeSelf = false, isTemplate = true, templateActive = active };
+            go.sceneData = SceneManager.dontDestroyScene;
+            return go;
+        }
+
         public static void Frame()
         {
             inFrame = true;
@@ -52,6 +61,7 @@ namespace UnityEngine
                     Send(mb, "Start");
                 }
             }
+            Collide2D();
             EachStarted("Update");
             foreach (var inv in invokes.ToArray())
             {
@@ -121,6 +131,7 @@ namespace UnityEngine
             operations.Clear();
             pendingDestroys.Clear();
             pendingLoads.Clear();
+            touching.Clear();
             SceneManager.loadedScenes.Clear();
             SceneManager.activeScene = null;
             building = null;

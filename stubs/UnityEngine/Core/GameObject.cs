@@ -28,8 +28,10 @@ namespace UnityEngine
         public int layer { get; set; }
         public string tag { get; set; } = "Untagged";
         public bool activeSelf { get; internal set; } = true;
-        // An asset's object (a prefab from a bundle or resources): outside every scene; its copies are active.
+        // An asset's object (a prefab from a bundle, resources or a scene builder): outside every scene.
         internal bool isTemplate;
+        // Whether the asset's object is active: its copies are made active or not as it says.
+        internal bool templateActive = true;
         public bool activeInHierarchy => activeSelf && !destroyed && (transform.parent is null || transform.parent.gameObject.activeInHierarchy);
 
         // The scene of an object is the scene of its root.

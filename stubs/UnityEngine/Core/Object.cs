@@ -88,7 +88,7 @@ namespace UnityEngine
             var added = new List<Component>();
             GameObject root = CopyTree(src, map, added);
             root.name = src.name + "(Clone)";
-            if (src.isTemplate) root.activeSelf = true;
+            if (src.isTemplate) root.activeSelf = src.templateActive;
             foreach (Component c in added)
             {
                 if (c is Transform) continue;

@@ -5,7 +5,15 @@ namespace UnityEngine
 {
     public partial class CanvasGroup : Behaviour
     {
-        public float alpha { get; set; } = 1f;
+        private float _alpha = 1f;
+
+        // Kept between 0 and 1, as the engine does.
+        public float alpha
+        {
+            get { return _alpha; }
+            set { _alpha = Mathf.Clamp01(value); }
+        }
+
         public bool interactable { get; set; } = true;
         public bool blocksRaycasts { get; set; } = true;
 

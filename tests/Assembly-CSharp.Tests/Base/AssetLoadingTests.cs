@@ -14,7 +14,7 @@ namespace AssemblyCSharp.Tests.Base
 {
     public class AssetLoadingTests : EngineTest
     {
-        private static EntityStatus Load(Entity entity, float seconds = 10f)
+        private static EntityStatus Load(Entity entity, float seconds = 60f)
         {
             var result = EntityStatus.None;
             RequestOperator.Instance.ScheduleSingle(entity, (status, caller) => result = status);

@@ -22,7 +22,10 @@ namespace LEGO.DBIX.UI
         /// Optional: tiles without an Animator skip the completion animations.
         /// </summary>
         protected Animator animator;
-        protected Button button;
+        /// <summary>
+        /// Read when asked, as Init runs on a tile that is still inactive and has not woken yet.
+        /// </summary>
+        protected Button button => GetComponent<Button>();
 
         /// <summary>
         /// Camera that renders the tiles' confetti; set by the owner on Init.
@@ -37,7 +40,6 @@ namespace LEGO.DBIX.UI
         protected virtual void Awake()
         {
             animator = GetComponent<Animator>();
-            button = GetComponent<Button>();
         }
 
         protected virtual void SetColors(Color primaryColor, Color secondaryColor)

@@ -1,0 +1,117 @@
+using LEGO.Base;
+using LEGO.DBIX;
+using LEGO.DBIX.Model;
+using LEGO.DBIX.UI;
+using SpaceApp;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Player
+{
+    public static partial class Scenes
+    {
+        public const string SpaceAppScene = "SpaceApp";
+
+        /// <summary>
+        /// The embedding app's settings: the player's scenes load beside the app's, so leaving them
+        /// returns to its tabs.
+        /// </summary>
+        public static DBIXAppSettings SpaceAppSettings => _spaceAppSettings ??= Set(Asset<DBIXAppSettings>("SpaceAppDBIXAppSettings"),
+            ("LoadScenesAdditively", true), ("StepPanelUIPrefab", StepPanelUIPrefab));
+        private static DBIXAppSettings _spaceAppSettings;
+
+        /// <summary>
+        /// The embedding app's scene: the platform's root, the app's sounds, the communicator that
+        /// starts the player (with the player's application, loading screen and popups), and the
+        /// tabs: missions, the LEGOChannel tab with the sample SKU, and the settings screen.
+        /// </summary>
+        static void SpaceAppMain()
+        {
+            PlatformRoot();
+            Obj("AudioManager", null, typeof(AudioManager));
+
+            GameObject loadingScreen = LoadingScreen();
+            DBIXPopupGUI popupGUI = PopupGUI();
+            GameObject app = Obj("DbixApplication", null, typeof(MaterialFactory));
+            var audio = Add<DBIXAudioManager>(Obj("AudioManager", app.transform), ("_dbixAudioData", AudioData));
+            Add<DbixApplication>(app,
+                ("loadingScreen", Get<LoadingScreen>(loadingScreen)), ("loadingScreenLink", LoadingScreenLink),
+                ("popupGUI", popupGUI), ("stepCameraSO", StepCameraSO), ("AudioManager", audio));
+            var communicator = Add<DBiXCommunicator>(Obj("DBiXCommunicator", null),
+                ("loadingScreenGo", loadingScreen), ("Environment", BackendEnv.OFFLINE), ("ChosenLocale", "en-us"),
+                ("DbixAppConfig", SpaceAppSettings), ("dbixPopup", popupGUI));
+
+            GameObject canvas = Obj("Canvas", null, typeof(Canvas));
+            GameObject missions = Obj("MissionsTab", canvas.transform);
+            GameObject channel = Obj("LEGOChannelTab", canvas.transform);
+            Button start = TextButton("Sku10001", channel.transform, "10001 House and Car");
+            start.onClick.AddListener(() => communicator.StartDBiX("10001"));
+            GameObject settings = SettingsScreen(canvas.transform);
+
+            GameObject networkError = Obj("NetworkError", canvas.transform);
+            Label("Text", networkError.transform, "No internet connection");
+            TextButton("CloseNetworkError", networkError.transform, "OK").onClick.AddListener(() => networkError.SetActive(false));
+            networkError.SetActive(false);
+
+            var switcher = Add<TabSwitcher>(Obj("TabSwitcher", canvas.transform),
+                ("currentTab", TabType.Missions), ("tabPanels", new[] { missions, channel, settings }), ("networkError", networkError));
+            GameObject bar = Obj("TabBar", canvas.transform);
+            TextButton("MissionsTabButton", bar.transform, "Missions").onClick.AddListener(() => switcher.SwitchToTab(TabType.Missions));
+            TextButton("LEGOChannelTabButton", bar.transform, "LEGO Channel").onClick.AddListener(() => switcher.SwitchToTab(TabType.LEGOChannel));
+            TextButton("SettingsTabButton", bar.transform, "Settings").onClick.AddListener(() => switcher.SwitchToTab(TabType.Settings));
+        }
+
+        /// <summary>
+        /// The hosting platform's root with its parental gate (one button per answer) and policy panel.
+        /// </summary>
+        static void PlatformRoot()
+        {
+            GameObject root = Obj("LegoRoot", null);
+            GameObject gate = Obj("ParentalGate", root.transform);
+            Label("Text", gate.transform, "Grown-ups only: are you a parent?");
+            Button parent = TextButton("AnswerAsParent", gate.transform, "I am a parent");
+            Button child = TextButton("AnswerAsChild", gate.transform, "I am a child");
+            GameObject policy = Obj("PolicyPanel", root.transform);
+            Label("Text", policy.transform, "Privacy policy and terms of use");
+            TextButton("ClosePolicy", policy.transform, "Close").onClick.AddListener(() => policy.SetActive(false));
+            Add<LegoRoot>(root, ("parentalGate", gate), ("parentAnswerButton", parent), ("childAnswerButton", child), ("policyPanel", policy));
+        }
+
+        /// <summary>
+        /// The settings tab: the main panel (Adults, legal texts), the adult panel with the reset
+        /// button, and the panel that confirms deleting the progress.
+        /// </summary>
+        static GameObject SettingsScreen(Transform parent)
+        {
+            GameObject screen = Obj("SettingsTab", parent);
+            GameObject main = Obj("MainSettings", screen.transform);
+            GameObject adult = Obj("AdultSettings", screen.transform);
+            GameObject confirm = Obj("ConfirmDelete", screen.transform);
+            Label("Text", confirm.transform, "Delete all progress?");
+            GameObject reset = TextButton("DeleteProgress", adult.transform, "Delete progress").gameObject;
+            var manager = Add<SettingsManager>(screen,
+                ("mainSettingsPanel", main), ("adultPanel", adult), ("confirmPanel", confirm), ("resetProgressButton", reset));
+
+            TextButton("Adults", main.transform, "Adults").onClick.AddListener(manager.OnAdultsPressed);
+            TextButton("LegalTexts", main.transform, "Legal texts").onClick.AddListener(manager.OpenLegalTexts);
+            reset.GetComponent<Button>().onClick.AddListener(manager.OnDeleteMissionsRequest);
+            TextButton("ConfirmDeleteYes", confirm.transform, "Delete").onClick.AddListener(manager.ConfirmDelete);
+            TextButton("ConfirmDeleteNo", confirm.transform, "Cancel").onClick.AddListener(manager.CloseConfirm);
+            return screen;
+        }
+
+        static Text Label(string name, Transform parent, string text)
+        {
+            Text label = Obj(name, parent, typeof(Text)).GetComponent<Text>();
+            label.text = text;
+            return label;
+        }
+
+        static Button TextButton(string name, Transform parent, string text)
+        {
+            GameObject button = Obj(name, parent, typeof(Image), typeof(Button));
+            Label("Text", button.transform, text);
+            return button.GetComponent<Button>();
+        }
+    }
+}

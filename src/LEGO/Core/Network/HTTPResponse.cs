@@ -1,0 +1,9 @@
+namespace LEGO.Core.Network
+{
+	/// <summary>
+	/// The answer to one request.
+	/// </summary>
+	public class HTTPResponse
+	{
+	}
+}

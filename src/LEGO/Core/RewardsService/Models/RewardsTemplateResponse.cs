@@ -1,0 +1,9 @@
+namespace LEGO.Core.RewardsService.Models
+{
+    /// <summary>
+    /// The reward templates of a locale.
+    /// </summary>
+    public class RewardsTemplateResponse
+    {
+    }
+}

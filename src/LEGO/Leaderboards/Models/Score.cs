@@ -1,0 +1,9 @@
+namespace LEGO.Leaderboards.Models
+{
+	/// <summary>
+	/// One leaderboard entry.
+	/// </summary>
+	public class Score
+	{
+	}
+}

@@ -1,0 +1,9 @@
+namespace LEGO.ProximityService
+{
+	/// <summary>
+	/// A proximity token.
+	/// </summary>
+	public class TokenModel
+	{
+	}
+}

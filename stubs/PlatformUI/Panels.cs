@@ -1,0 +1,56 @@
+// Stand-in for the platform's settings UI (LEGO.Core.UI): the safe-area element and the settings and policy panels.
+using System;
+using Core;
+using UnityEngine;
+
+namespace LEGO.Core.UI
+{
+    public class SafeAreaElement : MonoBehaviour
+    {
+        private CanvasSafeAreaHelper _helper;
+
+        public void Init(CanvasSafeAreaHelper helper)
+        {
+            _helper = helper;
+        }
+    }
+
+    // Opening shows the panel; closing hides it and raises OnCloseEvent.
+    public class SettingsPanel : MonoBehaviour
+    {
+        private UIManager _uiManager;
+
+        public event Action OnCloseEvent;
+
+        public void SetContext(UIManager uiManager)
+        {
+            _uiManager = uiManager;
+        }
+
+        public void Open()
+        {
+            gameObject.SetActive(true);
+        }
+
+        public void Close()
+        {
+            gameObject.SetActive(false);
+            OnCloseEvent?.Invoke();
+        }
+    }
+
+    public class PolicyPanel : MonoBehaviour
+    {
+        private UIManager _uiManager;
+
+        public void SetContext(UIManager uiManager)
+        {
+            _uiManager = uiManager;
+        }
+
+        public void Open()
+        {
+            gameObject.SetActive(true);
+        }
+    }
+}

@@ -1,0 +1,155 @@
+using System.Linq;
+using LEGO.Core.Localization;
+using LEGO.DBIX;
+using SmartWebBrowser;
+using SpaceApp;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace AssemblyCSharp.Tests.Space
+{
+    /// <summary>The embedding app's jobs, run from its scene as the Player loads it.</summary>
+    public class EmbeddingAppTests : EngineTest
+    {
+        private static void Start()
+        {
+            Player.Scenes.Register();
+            SceneManager.LoadScene(Player.Scenes.SpaceAppScene);
+            EngineHost.Run(1f);
+        }
+
+        private static void Click(string name)
+        {
+            Assert.True(UIInput.Click(name), "nothing to click: " + name);
+            EngineHost.Run(0.5f);
+        }
+
+        private static bool Shown(string name) => GameObject.Find(name) != null;
+
+        private static bool Loaded(string scene) => SceneManager.GetSceneByName(scene).IsValid();
+
+        [Fact]
+        public void TheLEGOChannelTabLaunchesThePlayerForTheSkuAndGetsItBackOnExit()
+        {
+            Start();
+            var communicator = DBiXCommunicator.Instance;
+            var tracking = (LegoRoot.RecordingTracking)LegoRoot.Instance.trackingService;
+            Assert.Equal(TabType.Missions, TabSwitcher.Instance.currentTab);
+
+            // From another tab the request is ignored.
+            communicator.StartDBiX("10001");
+            EngineHost.Run(1f);
+            Assert.False(Loaded(LEGO.DBIX.Scenes.SCENE_DBIX_MAIN));
+            Assert.True(communicator.enabled);
+
+            Click("LEGOChannelTabButton");
+            Click("Sku10001");
+            Assert.False(communicator.enabled);
+            Assert.True(EngineHost.RunUntil(() => EngineHost.AllObjects.Count(o => o.name == "SubmodelElement(Clone)" && o.activeInHierarchy) == 2, 30f));
+            Assert.True(Shown("ChoosePathUI"));
+            Assert.Contains("navigation dbix:10001 ", tracking.Events);
+
+            DbixApplication.Instance.ExitToParentApp();
+            Assert.True(EngineHost.RunUntil(() => !Loaded(LEGO.DBIX.Scenes.SCENE_DBIX_MAIN) && communicator.enabled, 10f));
+            Assert.False(Loaded(LEGO.DBIX.Scenes.SCENE_DBIX_CYP));
+            Assert.Equal(TabType.LEGOChannel, TabSwitcher.Instance.currentTab);
+            Assert.True(Shown("LEGOChannelTab"));
+            Assert.False(Shown("LoadingScreen"));
+        }
+
+        [Fact]
+        public void AnInternetWarningShowsTheNetworkErrorScreen()
+        {
+            Start();
+            Assert.False(Shown("NetworkError"));
+
+            DBiXCommunicator.Instance.ShowInternetWarning();
+            EngineHost.Run(0.5f);
+
+            Assert.True(Shown("NetworkError"));
+            Click("CloseNetworkError");
+            Assert.False(Shown("NetworkError"));
+        }
+
+        [Fact]
+        public void SettingsGateTheAdultPanelAskBeforeDeletingAndOpenTheLegalTexts()
+        {
+            bool china = LocalizationManager.Instance.IsChina;
+            try
+            {
+                LocalizationManager.Instance.IsChina = false;
+                Settings();
+
+                // In China the reset button is hidden.
+                LocalizationManager.Instance.IsChina = true;
+                EngineHost.Reset();
+                Start();
+                Click("SettingsTabButton");
+                Click("Adults");
+                Click("AnswerAsParent");
+                Assert.True(Shown("AdultSettings"));
+                Assert.False(Shown("DeleteProgress"));
+            }
+            finally
+            {
+                LocalizationManager.Instance.IsChina = china;
+            }
+        }
+
+        private static void Settings()
+        {
+            Start();
+            Click("SettingsTabButton");
+            Assert.True(Shown("MainSettings"));
+            Assert.False(Shown("AdultSettings"));
+            Assert.False(Shown("ConfirmDelete"));
+
+            AudioSource.Played.Clear();
+            Click("Adults");
+            Assert.Equal("buttonClick", Assert.Single(AudioSource.Played).name);
+            Assert.True(Shown("ParentalGate"));
+            Click("AnswerAsChild");
+            Assert.False(Shown("ParentalGate"));
+            Assert.False(Shown("AdultSettings"));
+            Click("Adults");
+            Click("AnswerAsParent");
+            Assert.True(Shown("AdultSettings"));
+
+            PlayerPrefs.SetString("mission_0_done", "1");
+            Click("DeleteProgress");
+            Assert.True(Shown("ConfirmDelete"));
+            Assert.True(PlayerPrefs.HasKey("mission_0_done"));
+            Click("ConfirmDeleteYes");
+            Assert.False(Shown("ConfirmDelete"));
+            Assert.False(PlayerPrefs.HasKey("mission_0_done"));
+
+            Click("LegalTexts");
+            Assert.True(Shown("PolicyPanel"));
+
+            // Leaving and coming back shows the main panel only.
+            Click("MissionsTabButton");
+            Click("SettingsTabButton");
+            Assert.False(Shown("AdultSettings"));
+        }
+
+        [Fact]
+        public void TheWebBrowserOpensTheUrlInACustomTabThroughTheJavaBridge()
+        {
+            AndroidJavaObject.Calls.Clear();
+            WebBrowser.Open("https://example.com/terms");
+
+            Assert.Equal(new[]
+            {
+                "class com.unity3d.player.UnityPlayer",
+                "com.unity3d.player.UnityPlayer.GetStatic currentActivity",
+                "new android.support.customtabs.CustomTabsIntent$Builder()",
+                "android.support.customtabs.CustomTabsIntent$Builder.build()",
+                "class android.net.Uri",
+                "android.net.Uri.parse(https://example.com/terms)",
+                "android.support.customtabs.CustomTabsIntent$Builder.build.launchUrl(com.unity3d.player.UnityPlayer.currentActivity, android.net.Uri.parse)",
+            }, AndroidJavaObject.Calls);
+        }
+    }
+}

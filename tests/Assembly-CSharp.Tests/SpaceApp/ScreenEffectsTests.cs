@@ -1,0 +1,87 @@
+using System.Collections.Generic;
+using SpaceApp.FancyUIStuff;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+namespace AssemblyCSharp.Tests.Space
+{
+    public class ScreenEffectsTests : EngineTest
+    {
+        private static RectTransform NewRect(string name, Transform parent = null)
+        {
+            var go = new GameObject(name);
+            go.transform.SetParent(parent, false);
+            return (RectTransform)go.transform;
+        }
+
+        /// <summary>The texts the field shows frame by frame until it holds the whole text.</summary>
+        private static List<string> Typed(Text field, string whole)
+        {
+            var seen = new List<string> { field.text };
+            while (field.text != whole && seen.Count < 1000)
+            {
+                EngineHost.Frame();
+                if (field.text != seen[seen.Count - 1]) seen.Add(field.text);
+            }
+            return seen;
+        }
+
+        [Fact]
+        public void CarouselsAndTextsAndTheSplashScreenAnimate()
+        {
+            // The horizontal carousel sets its buttons side by side and widens its panel to hold them.
+            var panel = NewRect("Buttons");
+            panel.sizeDelta = new Vector2(10, 80);
+            for (int i = 0; i < 3; i++) NewRect("Button" + i, panel).gameObject.AddComponent<Button>();
+            var carousel = new GameObject("Horizontal");
+            SerializedFields.Set(carousel.AddComponent<HorizontalCarousel>(), "panel", panel);
+            SerializedFields.Set(carousel.GetComponent<HorizontalCarousel>(), "btnDistance", 120);
+            new GameObject("Events").AddComponent<EventSystem>();
+            EngineHost.Frame();
+            Assert.Equal(new Vector2(50, 100), ((RectTransform)panel.GetChild(0)).anchoredPosition);
+            Assert.Equal(new Vector2(290, 100), ((RectTransform)panel.GetChild(2)).anchoredPosition);
+            Assert.Equal(new Vector2(360, 80), panel.sizeDelta);
+
+            // The typewriter types one character at a time, scrolled to the bottom.
+            var scroll = NewRect("Scroll").gameObject.AddComponent<ScrollRect>();
+            scroll.verticalNormalizedPosition = 1f;
+            var text = NewRect("Story", scroll.transform).gameObject.AddComponent<Text>();
+            text.text = "Go!";
+            text.gameObject.AddComponent<TypewriterBehaviour>();
+            Assert.Equal(new[] { "G", "Go", "Go!" }, Typed(text, "Go!"));
+            Assert.Equal(0f, scroll.verticalNormalizedPosition);
+            Assert.Equal(22, text.fontSize);
+
+            // Shown again it types again; a click shows the whole text at once.
+            text.gameObject.SetActive(false);
+            text.gameObject.SetActive(true);
+            EngineHost.Frame();
+            Assert.Equal("G", text.text);
+            Input.SetMouse(new Vector3(10, 10, 0), 0, true);
+            EngineHost.Frame();
+            Input.SetMouse(new Vector3(10, 10, 0), 0, false);
+            Assert.Equal("Go!", text.text);
+            EngineHost.Run(1f);
+            Assert.Equal("Go!", text.text);
+
+            // The splash screen fades in and opens the launcher after its five seconds.
+            EngineHost.RegisterScene("Launcher", () => new GameObject("Launcher Root"));
+            var splash = NewRect("Splash").gameObject;
+            var image = splash.AddComponent<Image>();
+            SerializedFields.Set(splash.AddComponent<SplashScreen>(), "splashImage", image);
+            EngineHost.Frame();
+            Assert.True(image.color.a < 0.1f);
+            EngineHost.Run(1.6f);
+            Assert.Equal(1f, image.color.a, 3);
+            EngineHost.Run(3f);
+            Assert.Null(GameObject.Find("Launcher Root"));
+            EngineHost.Run(1f);
+            Assert.Equal("Launcher", SceneManager.GetActiveScene().name);
+            Assert.NotNull(GameObject.Find("Launcher Root"));
+            Assert.True(splash == null);
+        }
+    }
+}
