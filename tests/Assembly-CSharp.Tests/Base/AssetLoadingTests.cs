@@ -115,7 +115,9 @@ namespace AssemblyCSharp.Tests.Base
                 Assert.Equal(EntityStatus.Complete, Load(compound));
 
                 Assert.Equal(new[] { "a", "b" }, compound.Names);
-                Assert.Equal(new[] { "/list", "/a", "/b" }, server.Paths.OrderBy(p => p != "/list"));
+                // The recipe comes first; its data entities load side by side.
+                Assert.Equal("/list", server.Paths[0]);
+                Assert.Equal(new[] { "/a", "/b" }, server.Paths.Skip(1).OrderBy(p => p));
                 Assert.Equal(3, compound.GetAllSubEntities().Count);
                 Assert.Equal(1f, compound.Progress());
             }
