@@ -25,14 +25,18 @@ namespace Player
             var contentsAnimator = Add<ScrollViewContentsAnimator>(content,
                 ("scrollViewData", ScrollViewData), ("cg_Content", Get<CanvasGroup>(content)),
                 ("loadingScreenLink", LoadingScreenLink), ("parentCanvas", Get<Canvas>(root)));
-            var scrollViewController = Add<ScrollViewController>(scrollView, ("contentsAnimator", contentsAnimator));
+            // Beside the scroll view, not above its tiles: the chooser hides the controller's object
+            // while a path loads, and the way back flies the path's picture onto its tile again.
+            var scrollViewController = Add<ScrollViewController>(Obj("ScrollViewController", root.transform), ("contentsAnimator", contentsAnimator));
             var deleteProgress = Add<ScrollViewContentsDeleteProgress>(content, ("animator", Get<Animator>(content)),
                 ("progressDeleteAnimator", Add<ProgressDeleteAnimator>(Obj("ProgressDeleteAnimator", root.transform, typeof(Animator)))),
-                ("trashcan", Add<TrashcanController>(Obj("Trashcan", root.transform))));
+                ("trashcan", Add<TrashcanController>(Above(Obj("Trashcan", root.transform)))));
 
             GameObject moreButtons = Obj("MoreButtons", root.transform, typeof(Animator));
             GameObject info = Obj("InfoPanel", moreButtons.transform);
             info.SetActive(false);
+            Add<InformationPanel>(info, ("choosePathBackground", ChoosePathBackgroundLink),
+                ("backButton", Get<Button>(Obj("InfoCloseButton", info.transform, typeof(Image), typeof(Button)))));
             // Shown only while every path of the model is complete.
             ToggleButton delete = Toggle("DeleteButton", moreButtons.transform, false);
             delete.gameObject.SetActive(false);
@@ -86,7 +90,7 @@ namespace Player
             GameObject checkMarkButton = Obj("CheckMarkButton", checkMark.transform, typeof(Image), typeof(Button));
             Add<PathElement>(tile,
                 ("progressSlider", ProgressBar(tile.transform)), ("checkMark", checkMark), ("checkMarkButton", Get<Button>(checkMarkButton)),
-                ("trashcan", Add<TrashcanController>(Obj("Trashcan", tile.transform))),
+                ("trashcan", Add<TrashcanController>(Above(Obj("Trashcan", tile.transform)))),
                 ("pathName", Get<TextMeshProUGUI>(Obj("PathName", tile.transform, typeof(TextMeshProUGUI)))));
             return tile;
         }
@@ -101,6 +105,15 @@ namespace Player
             tile.AddComponent<Image>();
             tile.AddComponent<BoxCollider2D>().size = new Vector2(400f, 600f);
             return tile;
+        }
+
+        /// <summary>
+        /// Puts a trashcan above the tiles, where a checkmark is dragged to.
+        /// </summary>
+        static GameObject Above(GameObject trashcan)
+        {
+            trashcan.transform.localPosition = new Vector3(0f, 400f, 0f);
+            return trashcan;
         }
 
         /// <summary>

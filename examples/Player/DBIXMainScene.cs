@@ -4,6 +4,7 @@ using LEGO.DBIX.UI;
 using LEGO.DBIX.UI.EOP;
 using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace Player
@@ -22,18 +23,22 @@ namespace Player
             GameObject ui = ScreenCanvas("DbixUI", typeof(CanvasGroup), typeof(BackButtonHandler));
             MainCanvasGroup.canvasGroup = Get<CanvasGroup>(ui);
 
-            // The parts list: an orthographic camera drawing into a corner of the screen, its canvas.
-            GameObject eop = Obj("Eop", null, typeof(Camera), typeof(EopCreator), typeof(EopCamera));
+            // The parts list: an orthographic camera drawing into a corner of the screen over the step
+            // camera, and whose parts take touches; its canvas with the button of the small panel and
+            // the controls of the full-screen list, which take input only while it is full screen.
+            GameObject eop = Obj("Eop", null, typeof(Camera), typeof(PhysicsRaycaster), typeof(EopCreator), typeof(EopCamera));
             Get<Camera>(eop).orthographic = true;
+            Get<Camera>(eop).depth = 1f;
             Get<Camera>(eop).rect = new Rect(0f, 0f, 0.25f, 0.3f);
             GameObject eopCanvas = Obj("EopCanvas", eop.transform, typeof(Canvas), typeof(CanvasGroup));
             EopCanvasGroup.canvasGroup = Get<CanvasGroup>(eopCanvas);
             GameObject eopButton = Obj("EopButton", eopCanvas.transform, typeof(Image), typeof(Button));
-            GameObject next = Obj("NextButton", eopCanvas.transform, typeof(Image), typeof(Animator), typeof(PressButton));
+            GameObject fullscreenPanel = Obj("FullscreenPanel", eopCanvas.transform, typeof(CanvasGroup));
+            GameObject next = Obj("NextButton", fullscreenPanel.transform, typeof(Image), typeof(Animator), typeof(PressButton));
             Add<GameObjectLinkSetter>(next, ("link", NextButtonLink));
             Add<GameObjectLinkSetter>(Obj("AlwaysOnEOPFlash", eopCanvas.transform, typeof(Animator)), ("link", AlwaysOnEOPAnimatorLink));
             Set(Get<EopCreator>(eop), ("eopCountTextPrefab", Get<TextMeshPro>(EopCountTextPrefab)), ("eopStickerLayerPrefab", Get<EopStickerLayer>(EopStickerLayerPrefab)));
-            Set(Get<EopCamera>(eop), ("fullscreenCanvasGroup", EopCanvasGroup));
+            Set(Get<EopCamera>(eop), ("fullscreenCanvasGroup", EopCanvasGroup), ("fullscreenEOPRect", new Rect(0f, 0f, 1f, 1f)));
             Set(input, ("restrictedAreaCanvas", MainCanvasGroup), ("uiCanvasGroup", new[] { MainCanvasGroup, ChoosePathCanvasGroup }),
                 ("eopCanvasGroup", Get<CanvasGroup>(eopCanvas)));
 
@@ -47,7 +52,7 @@ namespace Player
 
             var eopManager = Add<EopManager>(eop,
                 ("eopCanvas", Get<Canvas>(eopCanvas)), ("nextButton", Get<PressButton>(next)), ("nextButtonObject", next),
-                ("eopButton", Get<Button>(eopButton)), ("canvasGroup", Get<CanvasGroup>(eopCanvas)),
+                ("eopButton", Get<Button>(eopButton)), ("canvasGroup", Get<CanvasGroup>(fullscreenPanel)),
                 ("onboarding", onboarding));
             Set(onboarding, ("eopManager", eopManager));
             Set(Get<StepCamera>(stepCamera), ("onboarding", onboarding), ("stepCameraSO", StepCameraSO));
@@ -66,7 +71,9 @@ namespace Player
             GameObject bag = Obj("Bag", null);
             GameObject bagOpen = Obj("BagOpen", bag.transform);
             GameObject bagModel = Obj("BagModel", bagOpen.transform, typeof(SkinnedMeshRenderer), typeof(Animator));
-            Obj("BagBrick", bagOpen.transform, typeof(MeshRenderer));
+            // The pieces seen through the bag, coloured in proportion to its bricks.
+            for (int i = 1; i <= 3; i++)
+                Obj("BagBrick" + i, bagOpen.transform, typeof(MeshRenderer));
             GameObject bagFX = Obj("BagOpenFX", bag.transform);
             Obj("LegoPieces", bagFX.transform, typeof(ParticleSystemRenderer));
             Add<ColorBagContents>(bag, ("openBagData", OpenBagData), ("bagOpenInstance", bagOpen), ("bagOpenFXInstance", bagFX),
@@ -117,8 +124,13 @@ namespace Player
             Add<InformationPanel>(info, ("choosePathBackground", ChoosePathBackgroundLink));
             GameObject openBag = Obj("OpenBag", t);
             Add<OpenBag>(openBag, ("openBagData", OpenBagData));
+            // The strip along the bottom of the screen that holds the step buttons and the slider;
+            // the camera's gestures are taken above it.
+            var bottomPanel = (RectTransform)Obj("bottomPanel", t).transform;
+            bottomPanel.sizeDelta = new Vector2(Screen.width, 200f);
+            bottomPanel.localPosition = new Vector3(0f, 100f - Screen.height / 2f, 0f);
 
-            Add<StepPanelUI>(panel,
+            Add<StepPanelUI>(panel, ("bottomPanel", bottomPanel),
                 ("stepPanelUILink", StepPanelUILink), ("iconsPanel", Get<IconsPanel>(icons)),
                 ("pathCompleteButton", Get<Button>(pathComplete)), ("pathCompleteConfetti", PathCompleteConfettiLink),
                 ("ghostViewButton", ghost), ("soundButton", sound), ("alwaysShowEOPButton", alwaysEop),

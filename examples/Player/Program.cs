@@ -24,7 +24,7 @@ namespace Player
         {
             if (args.Length == 0)
             {
-                Console.WriteLine("usage: Player SCENE   (commands on standard input: click, type, slide, drag, pan, pinch, tap, wait, show, quit)");
+                Console.WriteLine("usage: Player SCENE   (commands on standard input: click, type, slide, drag, pan, pinch, tap, wait, show, quit; NAME#N is the N-th object named NAME)");
                 return 2;
             }
             CultureInfo.DefaultThreadCurrentCulture = CultureInfo.InvariantCulture;

@@ -55,7 +55,7 @@ public class TKPanRecognizer : TKAbstractGestureRecognizer
     public event Action<TKPanRecognizer> gestureRecognizedEvent;
     public event Action<TKPanRecognizer> gestureCompleteEvent;
 
-    // The host's pan is one finished move, taken as past the minimum distance.
+    // The host's pans are taken as past the minimum distance.
     public TKPanRecognizer(float minPanDistance)
     {
     }
@@ -137,6 +137,10 @@ public static class TouchKit
     // the gesture's recognizers fire in between if the start lies in their frame and the touch count fits.
     // `at` defaults to the middle of the screen.
 
+    // Touches move as on a screen, in Moves even steps: a recognizer fires once a step with that step's delta and
+    // where the touch is then.
+    public const int Moves = 10;
+
     public static void HostPan(Vector2 delta, int touches = 1, Vector2? at = null)
     {
         Vector2 start = at ?? ScreenCenter();
@@ -144,11 +148,14 @@ public static class TouchKit
         List<TKAnyTouchRecognizer> down = Down(start);
         List<TKPanRecognizer> pans = Live<TKPanRecognizer>(start)
             .Where(r => touches >= r.minimumNumberOfTouches && touches <= r.maximumNumberOfTouches).ToList();
-        foreach (TKPanRecognizer r in pans)
+        for (int i = 1; i <= Moves; i++)
         {
-            r.location = end;
-            r.deltaTranslation = delta;
-            r.Recognized();
+            foreach (TKPanRecognizer r in pans.Where(Registered))
+            {
+                r.location = start + delta * i / Moves;
+                r.deltaTranslation = delta / Moves;
+                r.Recognized();
+            }
         }
         foreach (TKPanRecognizer r in pans.Where(Registered))
         {
@@ -157,18 +164,22 @@ public static class TouchKit
         Up(down, end);
     }
 
-    // A two-finger pinch to SCALE times the starting finger distance; deltaScale is SCALE - 1.
+    // A two-finger pinch to SCALE times the starting finger distance; each step's deltaScale is its change of the
+    // finger distance over the starting one, so they add up to SCALE - 1.
     public static void HostPinch(float scale, Vector2? at = null)
     {
         Vector2 point = at ?? ScreenCenter();
         List<TKAnyTouchRecognizer> down = Down(point);
         List<TKPinchRecognizer> pinches = Live<TKPinchRecognizer>(point)
             .Where(r => Mathf.Abs(scale - 1f) >= r.minimumScaleDistanceToRecognize).ToList();
-        foreach (TKPinchRecognizer r in pinches)
+        for (int i = 1; i <= Moves; i++)
         {
-            r.location = point;
-            r.deltaScale = scale - 1f;
-            r.Recognized();
+            foreach (TKPinchRecognizer r in pinches.Where(Registered))
+            {
+                r.location = point;
+                r.deltaScale = (scale - 1f) / Moves;
+                r.Recognized();
+            }
         }
         foreach (TKPinchRecognizer r in pinches.Where(Registered))
         {
@@ -234,6 +245,7 @@ public static class TouchKit
 
     private static List<TKAnyTouchRecognizer> Down(Vector2 point)
     {
+        UnityEngine.EventSystems.UIInput.TouchDown(point);
         List<TKAnyTouchRecognizer> entered = new List<TKAnyTouchRecognizer>();
         foreach (TKAnyTouchRecognizer r in Live<TKAnyTouchRecognizer>(point))
         {
@@ -252,5 +264,6 @@ public static class TouchKit
             r.EndPoint = point;
             r.Exited();
         }
+        UnityEngine.EventSystems.UIInput.TouchUp(point);
     }
 }

@@ -54,8 +54,16 @@ namespace UnityEngine
     {
         public Rect pixelRect => new Rect(0f, 0f, Screen.width, Screen.height);
 
+        // Runs the layout of every enabled layout group.
         public static void ForceUpdateCanvases()
         {
+            foreach (MonoBehaviour mb in EngineHost.behaviours.ToArray())
+            {
+                if (mb is UI.HorizontalLayoutGroup group && !mb.destroyed && group.isActiveAndEnabled)
+                {
+                    group.SetLayoutHorizontal();
+                }
+            }
         }
     }
 }

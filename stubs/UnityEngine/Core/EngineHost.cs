@@ -79,6 +79,7 @@ namespace UnityEngine
                 op.Fire();
             }
             EachStarted("LateUpdate");
+            Canvas.ForceUpdateCanvases();
             BeforeOnGUI?.Invoke();
             EachStarted("OnGUI");
             RunCoroutines(true);

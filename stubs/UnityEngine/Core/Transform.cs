@@ -59,6 +59,9 @@ namespace UnityEngine
         public void SetParent(Transform parent, bool worldPositionStays = true)
         {
             if (ReferenceEquals(parent, parentTransform)) return;
+            // As in the engine, a transform is never put under itself or one of its children.
+            for (Transform t = parent; !(t is null); t = t.parentTransform)
+                if (ReferenceEquals(t, this)) return;
             Vector3 p = position, s = LossyScale;
             Quaternion r = rotation;
             SceneManagement.SceneData scene = gameObject.Scene;

@@ -1,6 +1,7 @@
 // Stand-in for the engine's input module (UnityEngine.EventSystems): the host delivers clicks, slides and drags by object name.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine.UI;
 
 namespace UnityEngine.EventSystems
@@ -35,6 +36,39 @@ namespace UnityEngine.EventSystems
                 return true;
             }
             return false;
+        }
+
+        // A touch on the screen also goes down on the nearest collider that an active camera with a
+        // PhysicsRaycaster sees under it, as the engine's event system finds it: that object gets the
+        // pointer down, and the pointer up when the touch lifts. TouchKit's host gestures call these.
+        static GameObject pressed;
+
+        internal static void TouchDown(Vector2 screen)
+        {
+            pressed = null;
+            IEnumerable<Camera> cameras = EngineHost.AllObjects.Select(o => o.GetComponent<Camera>())
+                .Where(c => c != null && c.isActiveAndEnabled && c.GetComponent<PhysicsRaycaster>() != null && c.pixelRect.Contains(screen))
+                .OrderByDescending(c => c.depth);
+            foreach (Camera camera in cameras)
+            {
+                if (Physics.Raycast(camera.ScreenPointToRay(screen), out RaycastHit hit))
+                {
+                    pressed = hit.collider.gameObject;
+                    PointerEventData data = new PointerEventData(EventSystem.current) { position = screen };
+                    Send<IPointerDownHandler>(pressed, h => h.OnPointerDown(data));
+                    return;
+                }
+            }
+        }
+
+        internal static void TouchUp(Vector2 screen)
+        {
+            if (pressed != null)
+            {
+                PointerEventData data = new PointerEventData(EventSystem.current) { position = screen };
+                Send<IPointerUpHandler>(pressed, h => h.OnPointerUp(data));
+                pressed = null;
+            }
         }
 
         // Presses an interactable Slider named name, moves it to value (onValueChanged fires) and releases it.
@@ -86,9 +120,16 @@ namespace UnityEngine.EventSystems
         }
 
         // Active objects with that name that a pointer can reach: no CanvasGroup above blocks
-        // raycasts and the object's own Graphic, if any, is a raycast target.
+        // raycasts and the object's own Graphic, if any, is a raycast target. A name ending in #N
+        // (N from 1) picks the N-th of them, in the order they were made: one of several copies.
         static IEnumerable<GameObject> Targets(string name)
         {
+            int hash = name.LastIndexOf('#');
+            if (hash > 0 && int.TryParse(name.Substring(hash + 1), out int n) && n > 0)
+            {
+                List<GameObject> all = (List<GameObject>)Targets(name.Substring(0, hash));
+                return all.Count >= n ? new List<GameObject> { all[n - 1] } : new List<GameObject>();
+            }
             List<GameObject> found = new List<GameObject>();
             foreach (GameObject go in EngineHost.AllObjects)
             {

@@ -4,8 +4,9 @@
 // Type is an engine type name (UnityEngine.<Type>); without one the asset is a GameObject. Blank lines and
 // lines starting with '#' are skipped. A GameObject name may be a path: `GameObject 3001/Shell` adds a child
 // Shell to the 3001 asset; a component type adds that component to the object at the path, e.g.
-// `MeshRenderer 3001/Shell`. Assets are blank placeholders made on first use; a GameObject one is an inactive
-// template that Instantiate copies. A file that is empty, missing or not text gives no bundle (null).
+// `MeshRenderer 3001/Shell`. A MeshFilter line may end with its mesh's bounds in the object's space, centre and
+// size: `MeshFilter 3001/Shell 0,0.48,0 1.6,0.96,3.2`. Assets are blank placeholders made on first use; a GameObject
+// one is an inactive template that Instantiate copies. A file that is empty, missing or not text gives no bundle (null).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -17,6 +18,7 @@ namespace UnityEngine
     public partial class AssetBundle : Object
     {
         private readonly List<(Type type, string path)> _lines = new List<(Type, string)>();
+        private readonly Dictionary<string, Bounds> _meshBounds = new Dictionary<string, Bounds>();
         private readonly Dictionary<(Type, string), Object> _made = new Dictionary<(Type, string), Object>();
 
         public static AssetBundle LoadFromFile(string path) => File.Exists(path) ? LoadFromMemory(File.ReadAllBytes(path)) : null;
@@ -46,7 +48,14 @@ namespace UnityEngine
                 }
                 int space = line.IndexOf(' ');
                 Type type = space > 0 ? Placeholder.EngineType(line.Substring(0, space)) : null;
-                bundle._lines.Add(type == null ? (typeof(GameObject), line) : (type, line.Substring(space + 1).Trim()));
+                string path = type == null ? line : line.Substring(space + 1).Trim();
+                string[] fields = path.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                if (type == typeof(MeshFilter) && fields.Length == 3)
+                {
+                    path = fields[0];
+                    bundle._meshBounds[path] = new Bounds(Vector(fields[1]), Vector(fields[2]));
+                }
+                bundle._lines.Add((type ?? typeof(GameObject), path));
             }
             return bundle;
         }
@@ -87,6 +96,12 @@ namespace UnityEngine
             _made.Clear();
         }
 
+        private static Vector3 Vector(string text)
+        {
+            float[] v = text.Split(',').Select(f => float.Parse(f, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+            return new Vector3(v[0], v[1], v[2]);
+        }
+
         private Object Make((Type type, string name) asset)
         {
             if (_made.TryGetValue(asset, out var made) && made != null)
@@ -112,6 +127,10 @@ namespace UnityEngine
                     if (line.type != typeof(GameObject) && t.GetComponent(line.type) == null)
                     {
                         t.gameObject.AddComponent(line.type);
+                    }
+                    if (line.type == typeof(MeshFilter) && _meshBounds.TryGetValue(line.path, out Bounds bounds))
+                    {
+                        t.GetComponent<MeshFilter>().sharedMesh = new Mesh { name = t.name, bounds = bounds };
                     }
                 }
             }

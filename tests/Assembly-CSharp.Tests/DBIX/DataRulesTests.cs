@@ -44,7 +44,7 @@ namespace AssemblyCSharp.Tests.DBIX
             Assert.True(sticker.IsStickerBrick());
             Assert.False(plain.IsStickerBrick() || plain.IsFlexBrick() || plain.IsVariantBrick());
             Assert.Equal(5001, sticker.GetStickerSheet().Id);
-            Assert.Equal("1", sticker.GetStickerDecorationDescription().ImageId);
+            Assert.Equal("5001_1", sticker.GetStickerDecorationDescription().ImageId);
             // A sticker's own shape is named by the brick in the model, by its design in the parts list.
             Assert.Equal("brick-3", sticker.GetBrickPartInstanceID(sticker.Parts[1], true));
             Assert.Equal("90001", sticker.GetBrickPartInstanceID(sticker.Parts[1], false));

@@ -400,7 +400,7 @@ namespace LEGO.DBIX.UI
                         _lastSelectedPathIndex = loadedSubmodelIndex;
                         // The same submodel is passed again, so DisplayPaths reuses the elements
                         // and jumps to the focus without animation.
-                        DisplayPaths(loadedSubmodel, loadedSubmodelIndex, true);
+                        DisplayPaths(loadedSubmodel, _lastSelectedSubmodelIndex, true);
                         // The card image is hidden while the loading image animates back to its
                         // position, then shown again by the callback.
                         pathElements[_lastSelectedPathIndex].ShowMainImage(false);

@@ -312,6 +312,7 @@ namespace LEGO.DBIX.UI
 
             _biPlayer.ToggleOutline(true);
             _biPlayer.GhostingManager.ToggleGhostMode(ghostViewButton.IsOn());
+            DbixApplication.Instance.AudioManager.ToggleAudio(soundButton.IsOn());
         }
 
         private void NextStep()
