@@ -21,43 +21,10 @@ namespace DG.Tweening
 
         // Sets the value for the current elapsed time.
         internal abstract void Apply();
-
-        // Elapsed fraction with the default ease (out-quad); nothing in src picks another.
-        internal float Eased()
-        {
-            float t = duration > 0f ? Math.Clamp(elapsed / duration, 0f, 1f) : 1f;
-            return t * (2f - t);
-        }
     }
 
     public abstract class Tweener : Tween
     {
-    }
-
-    internal sealed class FloatTweener : Tweener
-    {
-        private readonly Func<float> getter;
-        private readonly Action<float> setter;
-        private readonly float end;
-        private float start;
-
-        internal FloatTweener(Func<float> getter, Action<float> setter, float end, float duration)
-        {
-            this.getter = getter;
-            this.setter = setter;
-            this.end = end;
-            this.duration = duration;
-        }
-
-        internal override void Begin()
-        {
-            start = getter();
-        }
-
-        internal override void Apply()
-        {
-            setter(start + (end - start) * Eased());
-        }
     }
 
     public static class DOTween
@@ -67,17 +34,13 @@ namespace DG.Tweening
 
         public static TweenerCore<T1, T2, TPlugOptions> To<T1, T2, TPlugOptions>(ABSTweenPlugin<T1, T2, TPlugOptions> plugin, Func<T1> getter, Action<T1> setter, T2 endValue, float duration) where TPlugOptions : struct
         {
-            return Add(new TweenerCore<T1, T2, TPlugOptions>(plugin, getter, setter, endValue, duration));
-        }
-
-        internal static T Add<T>(T tween) where T : Tween
-        {
             if (driver == null)
             {
                 GameObject go = new GameObject("[DOTween]");
                 UnityEngine.Object.DontDestroyOnLoad(go);
                 driver = go.AddComponent<TweenDriver>();
             }
+            var tween = new TweenerCore<T1, T2, TPlugOptions>(plugin, getter, setter, endValue, duration);
             tweens.Add(tween);
             return tween;
         }
@@ -134,7 +97,7 @@ namespace DG.Tweening
                 c.a = a;
                 target.color = c;
             };
-            return DOTween.Add(new FloatTweener(() => target.color.a, setAlpha, endValue, duration)).SetTarget(target);
+            return DOTween.To(FloatPlugin.Instance, () => target.color.a, setAlpha, endValue, duration).SetTarget(target);
         }
     }
 }
@@ -177,5 +140,21 @@ namespace DG.Tweening.Plugins.Core
     {
         // The value at ELAPSED seconds of DURATION, going from START toward END.
         internal abstract T1 Evaluate(TPlugOptions options, T1 start, T2 end, float elapsed, float duration);
+    }
+
+    internal struct NoOptions
+    {
+    }
+
+    // A float with the default ease (out-quad); nothing in src picks another.
+    internal sealed class FloatPlugin : ABSTweenPlugin<float, float, NoOptions>
+    {
+        internal static readonly FloatPlugin Instance = new FloatPlugin();
+
+        internal override float Evaluate(NoOptions options, float start, float end, float elapsed, float duration)
+        {
+            float t = duration > 0f ? Math.Clamp(elapsed / duration, 0f, 1f) : 1f;
+            return start + (end - start) * t * (2f - t);
+        }
     }
 }

@@ -7,24 +7,18 @@ namespace LEGO.Core.UI
 {
     public class SafeAreaElement : MonoBehaviour
     {
-        private CanvasSafeAreaHelper _helper;
-
         public void Init(CanvasSafeAreaHelper helper)
         {
-            _helper = helper;
         }
     }
 
     // Opening shows the panel; closing hides it and raises OnCloseEvent.
     public class SettingsPanel : MonoBehaviour
     {
-        private UIManager _uiManager;
-
         public event Action OnCloseEvent;
 
         public void SetContext(UIManager uiManager)
         {
-            _uiManager = uiManager;
         }
 
         public void Open()
@@ -41,11 +35,8 @@ namespace LEGO.Core.UI
 
     public class PolicyPanel : MonoBehaviour
     {
-        private UIManager _uiManager;
-
         public void SetContext(UIManager uiManager)
         {
-            _uiManager = uiManager;
         }
 
         public void Open()

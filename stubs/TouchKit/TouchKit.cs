@@ -98,8 +98,6 @@ public class TKLongPressRecognizer : TKAbstractGestureRecognizer
     public float minimumPressDuration = 0.5f;
     public int requiredTouchesCount = 1;
     public event Action<TKLongPressRecognizer> gestureRecognizedEvent;
-
-    internal void Recognized() { gestureRecognizedEvent?.Invoke(this); }
 }
 
 public class TKAnyTouchRecognizer : TKAbstractGestureRecognizer
@@ -166,9 +164,9 @@ public static class TouchKit
 
     // A two-finger pinch to SCALE times the starting finger distance; each step's deltaScale is its change of the
     // finger distance over the starting one, so they add up to SCALE - 1.
-    public static void HostPinch(float scale, Vector2? at = null)
+    public static void HostPinch(float scale)
     {
-        Vector2 point = at ?? ScreenCenter();
+        Vector2 point = ScreenCenter();
         List<TKAnyTouchRecognizer> down = Down(point);
         List<TKPinchRecognizer> pinches = Live<TKPinchRecognizer>(point)
             .Where(r => Mathf.Abs(scale - 1f) >= r.minimumScaleDistanceToRecognize).ToList();
@@ -189,14 +187,14 @@ public static class TouchKit
     }
 
     // TAPS quick taps in a row; the i-th tap fires the recognizers that need i taps.
-    public static void HostTap(Vector2 position, int taps = 1, int touches = 1)
+    public static void HostTap(Vector2 position, int taps = 1)
     {
         for (int i = 1; i <= taps; i++)
         {
             List<TKAnyTouchRecognizer> down = Down(position);
             foreach (TKTapRecognizer r in Live<TKTapRecognizer>(position))
             {
-                if (r.numberOfTapsRequired == i && r.numberOfTouchesRequired == touches)
+                if (r.numberOfTapsRequired == i && r.numberOfTouchesRequired == 1)
                 {
                     r.location = position;
                     r.Recognized();
@@ -204,27 +202,6 @@ public static class TouchKit
             }
             Up(down, position);
         }
-    }
-
-    // A press held still for SECONDS.
-    public static void HostLongPress(Vector2 position, float seconds, int touches = 1)
-    {
-        List<TKAnyTouchRecognizer> down = Down(position);
-        foreach (TKLongPressRecognizer r in Live<TKLongPressRecognizer>(position))
-        {
-            if (seconds >= r.minimumPressDuration && r.requiredTouchesCount == touches)
-            {
-                r.location = position;
-                r.Recognized();
-            }
-        }
-        Up(down, position);
-    }
-
-    // A bare touch from BEGIN to END that no gesture takes.
-    public static void HostTouch(Vector2 begin, Vector2 end)
-    {
-        Up(Down(begin), end);
     }
 
     private static Vector2 ScreenCenter()

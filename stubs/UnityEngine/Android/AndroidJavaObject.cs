@@ -13,10 +13,10 @@ namespace UnityEngine
 
         internal readonly string className;
 
-        public AndroidJavaObject(string className, params object[] args)
+        public AndroidJavaObject(string className)
         {
             this.className = className;
-            Calls.Add("new " + className + Args(args));
+            Calls.Add("new " + className + "()");
         }
 
         internal AndroidJavaObject(string className, bool unrecorded)
@@ -24,10 +24,7 @@ namespace UnityEngine
             this.className = className;
         }
 
-        public void Call(string methodName, params object[] args)
-        {
-            Calls.Add(className + "." + methodName + Args(args));
-        }
+        public void Call(string methodName, params object[] args) => Call<object>(methodName, args);
 
         public T Call<T>(string methodName, params object[] args)
         {
@@ -35,11 +32,7 @@ namespace UnityEngine
             return Result<T>(className + "." + methodName);
         }
 
-        public T CallStatic<T>(string methodName, params object[] args)
-        {
-            Calls.Add(className + "." + methodName + Args(args));
-            return Result<T>(className + "." + methodName);
-        }
+        public T CallStatic<T>(string methodName, params object[] args) => Call<T>(methodName, args);
 
         public T GetStatic<T>(string fieldName)
         {

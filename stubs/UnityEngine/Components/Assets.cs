@@ -17,9 +17,7 @@ namespace UnityEngine
 
     public enum RenderTextureReadWrite
     {
-        Default = 0,
-        Linear = 1,
-        sRGB = 2
+        Default = 0
     }
 
     public partial class AudioClip : Object
@@ -34,7 +32,6 @@ namespace UnityEngine
         public AudioClip clip { get; set; }
         public bool mute { get; set; }
         public bool loop { get; set; }
-        public float volume { get; set; } = 1f;
         public float pitch { get; set; } = 1f;
         public bool isPlaying { get; private set; }
 

@@ -9,13 +9,11 @@ namespace UnityEngine
         public int cullingMask { get; set; } = -1;
     }
 
-    // Holds which triggers are set and the last state asked to play; nothing animates.
+    // Holds which triggers are set; nothing animates.
     public partial class Animator : Behaviour
     {
+        // A list, not a set: Instantiate gives a copy its own list (it shares other collections).
         private readonly List<int> _on = new List<int>();
-
-        internal int playedState;
-        internal float playedTime;
 
         // FNV-1a of the name: the same name always gives the same id.
         public static int StringToHash(string name)
@@ -44,8 +42,6 @@ namespace UnityEngine
 
         public void Play(int stateNameHash, int layer, float normalizedTime)
         {
-            playedState = stateNameHash;
-            playedTime = normalizedTime;
         }
     }
 

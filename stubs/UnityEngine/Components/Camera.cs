@@ -1,23 +1,16 @@
-// Stand-in for the Unity engine's Camera (UnityEngine): plain state and the real projection math, only the members this project calls.
-using System.Collections.Generic;
+// Stand-in for the Unity engine's Camera (UnityEngine): plain state and the real projection math, only the members this project calls; nothing renders.
 using UnityEngine.Rendering;
 
 namespace UnityEngine
 {
     public enum TransparencySortMode
     {
-        Default,
-        Perspective,
-        Orthographic,
-        CustomAxis
+        CustomAxis = 3
     }
 
     // Looks down its transform's forward axis; viewport (0,0) is the bottom left of rect, (1,1) the top right.
     public partial class Camera : Behaviour
     {
-        private float? _aspect;
-        internal readonly List<KeyValuePair<CameraEvent, CommandBuffer>> commandBuffers = new List<KeyValuePair<CameraEvent, CommandBuffer>>();
-
         public float fieldOfView { get; set; } = 60f;
         public float nearClipPlane { get; set; } = 0.3f;
         public bool orthographic { get; set; }
@@ -29,29 +22,6 @@ namespace UnityEngine
         public RenderTexture targetTexture { get; set; }
         public TransparencySortMode transparencySortMode { get; set; }
         public Vector3 transparencySortAxis { get; set; } = new Vector3(0f, 0f, 1f);
-
-        // The first active and enabled camera tagged MainCamera, else the first active and enabled one.
-        public static Camera main
-        {
-            get
-            {
-                Camera first = null;
-                foreach (GameObject go in EngineHost.AllObjects)
-                {
-                    Camera c = go.GetComponent<Camera>();
-                    if (c == null || !c.isActiveAndEnabled)
-                    {
-                        continue;
-                    }
-                    if (go.tag == "MainCamera")
-                    {
-                        return c;
-                    }
-                    first = first ?? c;
-                }
-                return first;
-            }
-        }
 
         // The rect in pixels of the target texture, or of the screen.
         public Rect pixelRect
@@ -65,19 +35,14 @@ namespace UnityEngine
             }
         }
 
-        // Width over height of pixelRect unless set.
+        // Width over height of pixelRect.
         public float aspect
         {
             get
             {
-                if (_aspect.HasValue)
-                {
-                    return _aspect.Value;
-                }
                 Rect p = pixelRect;
                 return p.height > 0f ? p.width / p.height : 1f;
             }
-            set { _aspect = value; }
         }
 
         // Half the view height at distance z in front of the camera.
@@ -123,12 +88,10 @@ namespace UnityEngine
 
         public void AddCommandBuffer(CameraEvent evt, CommandBuffer buffer)
         {
-            commandBuffers.Add(new KeyValuePair<CameraEvent, CommandBuffer>(evt, buffer));
         }
 
         public void RemoveCommandBuffer(CameraEvent evt, CommandBuffer buffer)
         {
-            commandBuffers.RemoveAll(p => p.Key == evt && p.Value == buffer);
         }
     }
 }

@@ -3,14 +3,13 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    // Holds the properties and keywords set on it; HasProperty answers for the properties it holds.
+    // Holds the properties set on it; HasProperty answers for the properties it holds. Keywords are not kept.
     public partial class Material : Object
     {
         private static readonly int ColorId = Shader.PropertyToID("_Color");
         private static readonly int MainTexId = Shader.PropertyToID("_MainTex");
 
         private readonly Dictionary<int, object> _properties = new Dictionary<int, object>();
-        private readonly HashSet<string> _keywords = new HashSet<string>();
 
         // The renderer this material is the own copy of, if any.
         internal Renderer instanceOwner;
@@ -70,22 +69,22 @@ namespace UnityEngine
             return _properties.TryGetValue(nameID, out object v) && v is T t ? t : default(T);
         }
 
-        public void EnableKeyword(string keyword) => _keywords.Add(keyword);
+        public void EnableKeyword(string keyword)
+        {
+        }
 
-        public void DisableKeyword(string keyword) => _keywords.Remove(keyword);
+        public void DisableKeyword(string keyword)
+        {
+        }
 
-        public bool IsKeywordEnabled(string keyword) => _keywords.Contains(keyword);
-
-        // Takes the properties, keywords and render queue of MAT; the shader stays.
+        // Takes the properties and render queue of MAT; the shader stays.
         public void CopyPropertiesFromMaterial(Material mat)
         {
             _properties.Clear();
-            _keywords.Clear();
             foreach (KeyValuePair<int, object> p in mat._properties)
             {
                 _properties[p.Key] = p.Value;
             }
-            _keywords.UnionWith(mat._keywords);
             renderQueue = mat.renderQueue;
         }
     }

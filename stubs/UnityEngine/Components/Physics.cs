@@ -59,8 +59,9 @@ namespace UnityEngine
 
         internal override bool Hit(Ray ray, out float distance)
         {
-            Vector3 c = LocalSpace.ToWorld(transform, center);
-            float r = radius * LocalSpace.MaxScale(transform);
+            Vector3 c = transform.ToWorld(center);
+            Vector3 s = transform.LossyScale;
+            float r = radius * Mathf.Max(Mathf.Abs(s.x), Mathf.Abs(s.y), Mathf.Abs(s.z));
             Vector3 d = ray.direction.normalized;
             Vector3 oc = ray.origin - c;
             float b = oc.x * d.x + oc.y * d.y + oc.z * d.z;
@@ -100,7 +101,6 @@ namespace UnityEngine
     public partial struct RaycastHit
     {
         public Collider collider { get; internal set; }
-        public Vector3 point { get; internal set; }
         public float distance { get; internal set; }
     }
 
@@ -122,7 +122,7 @@ namespace UnityEngine
                     if (c.enabled && c.Hit(ray, out float d) && (!found || d < hitInfo.distance))
                     {
                         found = true;
-                        hitInfo = new RaycastHit { collider = c, distance = d, point = ray.origin + ray.direction.normalized * d };
+                        hitInfo = new RaycastHit { collider = c, distance = d };
                     }
                 }
             }
@@ -138,11 +138,7 @@ namespace UnityEngine
             "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", ""
         };
 
-        public int value { get; set; }
-
-        public static implicit operator int(LayerMask mask) => mask.value;
-
-        public static implicit operator LayerMask(int value) => new LayerMask { value = value };
+        public static implicit operator LayerMask(int value) => new LayerMask();
 
         public static int NameToLayer(string layerName)
         {

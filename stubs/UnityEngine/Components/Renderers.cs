@@ -5,9 +5,7 @@ namespace UnityEngine
 {
     public enum MotionVectorGenerationMode
     {
-        Camera,
-        Object,
-        ForceNoMotion
+        ForceNoMotion = 2
     }
 
     // As in the engine, reading material or materials gives this renderer its own copy ("NAME (Instance)")
@@ -16,12 +14,11 @@ namespace UnityEngine
     {
         private Material[] _materials = new Material[0];
 
-        public bool enabled { get; set; } = true;
-        public bool receiveShadows { get; set; } = true;
-        public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
-        public MotionVectorGenerationMode motionVectorGenerationMode { get; set; } = MotionVectorGenerationMode.Object;
-        public LightProbeUsage lightProbeUsage { get; set; } = LightProbeUsage.BlendProbes;
-        public ReflectionProbeUsage reflectionProbeUsage { get; set; } = ReflectionProbeUsage.BlendProbes;
+        public bool receiveShadows { get; set; }
+        public ShadowCastingMode shadowCastingMode { get; set; }
+        public MotionVectorGenerationMode motionVectorGenerationMode { get; set; }
+        public LightProbeUsage lightProbeUsage { get; set; }
+        public ReflectionProbeUsage reflectionProbeUsage { get; set; }
 
         public Material sharedMaterial
         {

@@ -3,8 +3,6 @@ namespace UnityEngine
 {
     public enum ScreenOrientation
     {
-        Portrait = 1,
-        PortraitUpsideDown = 2,
         LandscapeLeft = 3,
         LandscapeRight = 4,
         AutoRotation = 5
@@ -16,13 +14,13 @@ namespace UnityEngine
         public const int SystemSetting = -2;
     }
 
-    // A fixed landscape screen; the host may change its size with SetResolution.
+    // A fixed landscape screen.
     public static partial class Screen
     {
         private static ScreenOrientation _orientation = ScreenOrientation.LandscapeLeft;
 
-        public static int width { get; private set; } = 1920;
-        public static int height { get; private set; } = 1080;
+        public static int width => 1920;
+        public static int height => 1080;
         public static float dpi => 160f;
         public static Rect safeArea => new Rect(0f, 0f, width, height);
         public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
@@ -42,12 +40,6 @@ namespace UnityEngine
                     _orientation = value;
                 }
             }
-        }
-
-        public static void SetResolution(int width, int height, bool fullscreen)
-        {
-            Screen.width = width;
-            Screen.height = height;
         }
     }
 }

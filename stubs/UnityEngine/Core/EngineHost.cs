@@ -16,7 +16,7 @@ namespace UnityEngine
         internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
         internal static readonly List<(MonoBehaviour owner, string method, double at, int frame)> invokes = new List<(MonoBehaviour, string, double, int)>();
         internal static readonly List<AsyncOperation> operations = new List<AsyncOperation>();
-        internal static readonly List<(Object obj, double at)> pendingDestroys = new List<(Object, double)>();
+        internal static readonly List<Object> pendingDestroys = new List<Object>();
         internal static readonly List<Action> pendingLoads = new List<Action>();
         internal static readonly Dictionary<string, Action> sceneBuilders = new Dictionary<string, Action>();
         internal static SceneData building;
@@ -83,12 +83,9 @@ namespace UnityEngine
             BeforeOnGUI?.Invoke();
             EachStarted("OnGUI");
             RunCoroutines(true);
-            foreach (var d in pendingDestroys.ToArray())
-            {
-                if (d.at > Time.now + Epsilon) continue;
-                pendingDestroys.Remove(d);
-                DestroyNow(d.obj);
-            }
+            Object[] doomed = pendingDestroys.ToArray();
+            pendingDestroys.Clear();
+            foreach (Object d in doomed) DestroyNow(d);
             objects.RemoveAll(o => o.destroyed);
             behaviours.RemoveAll(b => b.destroyed);
             coroutines.RemoveAll(c => c.done);
@@ -149,23 +146,25 @@ namespace UnityEngine
             }
         }
 
-        static MethodInfo Method(Type type, string name)
+        // A message takes no argument, or the one it is sent with (each message name has one form).
+        static MethodInfo Method(Type type, string name, object arg)
         {
             if (methods.TryGetValue((type, name), out MethodInfo m)) return m;
+            Type[] args = arg is null ? Type.EmptyTypes : new[] { arg.GetType() };
             for (Type t = type; m == null && t != null && t != typeof(MonoBehaviour); t = t.BaseType)
             {
-                m = t.GetMethod(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
+                m = t.GetMethod(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, args, null);
             }
             return methods[(type, name)] = m;
         }
 
-        internal static void Send(MonoBehaviour mb, string message)
+        internal static void Send(MonoBehaviour mb, string message, object arg = null)
         {
-            MethodInfo m = Method(mb.GetType(), message);
+            MethodInfo m = Method(mb.GetType(), message, arg);
             if (m == null) return;
             try
             {
-                m.Invoke(mb, null);
+                m.Invoke(mb, arg is null ? null : new[] { arg });
             }
             catch (TargetInvocationException e)
             {

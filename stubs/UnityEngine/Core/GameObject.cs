@@ -10,9 +10,7 @@ namespace UnityEngine
         internal readonly List<Component> components = new List<Component>();
         internal SceneData sceneData;
 
-        public GameObject() : this("New Game Object") { }
-
-        public GameObject(string name, params Type[] components)
+        public GameObject(string name)
         {
             this.name = name;
             transform = new RectTransform();
@@ -20,7 +18,6 @@ namespace UnityEngine
             this.components.Add(transform);
             sceneData = EngineHost.building ?? SceneManager.activeScene;
             EngineHost.objects.Add(this);
-            foreach (Type t in components) AddComponent(t);
         }
 
         public Transform transform { get; }

@@ -100,30 +100,6 @@ namespace UnityEngine
         public override bool keepWaiting => !predicate();
     }
 
-    public sealed partial class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-
-        public WaitWhile(Func<bool> predicate)
-        {
-            this.predicate = predicate;
-        }
-
-        public override bool keepWaiting => predicate();
-    }
-
-    public partial class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        readonly double until;
-
-        public WaitForSecondsRealtime(float time)
-        {
-            until = Time.unscaledNow + time;
-        }
-
-        public override bool keepWaiting => Time.unscaledNow < until - EngineHost.Epsilon;
-    }
-
     // The host polls every live operation once a frame (after the frame it was made in): Tick, then
     // `completed` fires once when isDone turns true.
     public partial class AsyncOperation : YieldInstruction
@@ -142,7 +118,6 @@ namespace UnityEngine
         public virtual bool isDone => done;
         public virtual float progress => done ? 1f : progressValue;
         public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
 
         public event Action<AsyncOperation> completed
         {

@@ -23,8 +23,6 @@ namespace UnityEngine
             }
         }
 
-        public int GetInstanceID() => id;
-
         public override string ToString() => name + " (" + GetType().FullName + ")";
         public override bool Equals(object other) => other is Object o ? this == o : other == null && this == null;
         public override int GetHashCode() => id;
@@ -37,9 +35,9 @@ namespace UnityEngine
         }
         public static bool operator !=(Object a, Object b) => !(a == b);
 
-        public static void Destroy(Object obj, float t = 0f)
+        public static void Destroy(Object obj)
         {
-            if (obj is not null) EngineHost.pendingDestroys.Add((obj, Time.now + t));
+            if (obj is not null) EngineHost.pendingDestroys.Add(obj);
         }
 
         public static void DestroyImmediate(Object obj, bool allowDestroyingAssets = false) => EngineHost.DestroyNow(obj);

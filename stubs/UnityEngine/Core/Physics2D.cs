@@ -1,10 +1,8 @@
 // Stand-in for the Unity engine's 2D physics step (UnityEngine): box colliders on active objects that begin
 // to overlap on screen collide, and OnCollisionEnter2D goes to the behaviours of both objects. Bodies are not
 // simulated: the objects move only as the code or its animations move them.
-using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 
 namespace UnityEngine
 {
@@ -24,9 +22,10 @@ namespace UnityEngine
                     if (!Overlap(boxes[i], boxes[j])) continue;
                     now.Add((boxes[i], boxes[j]));
                     if (touching.Contains((boxes[i], boxes[j]))) continue;
+                    // As in the engine, collisions reach disabled behaviours too.
                     var collision = new Collision2D();
                     foreach (MonoBehaviour mb in boxes[i].GetComponents<MonoBehaviour>().Concat(boxes[j].GetComponents<MonoBehaviour>()))
-                        Send(mb, "OnCollisionEnter2D", collision);
+                        if (mb.awoken && !mb.destroyed) Send(mb, "OnCollisionEnter2D", collision);
                 }
             }
             touching = now;
@@ -38,26 +37,6 @@ namespace UnityEngine
             Vector3 pa = a.transform.position, pb = b.transform.position;
             return Mathf.Abs(pa.x - pb.x) * 2f < Mathf.Abs(a.size.x) + Mathf.Abs(b.size.x)
                 && Mathf.Abs(pa.y - pb.y) * 2f < Mathf.Abs(a.size.y) + Mathf.Abs(b.size.y);
-        }
-
-        // A message with one argument; as in the engine, collisions reach disabled behaviours too.
-        static void Send(MonoBehaviour mb, string message, object arg)
-        {
-            if (!mb.awoken || mb.destroyed) return;
-            for (Type t = mb.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
-            {
-                MethodInfo m = t.GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, new[] { arg.GetType() }, null);
-                if (m == null) continue;
-                try
-                {
-                    m.Invoke(mb, new[] { arg });
-                }
-                catch (TargetInvocationException e)
-                {
-                    Debug.LogException(e.InnerException ?? e);
-                }
-                return;
-            }
         }
     }
 }

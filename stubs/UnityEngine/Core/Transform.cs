@@ -95,7 +95,6 @@ namespace UnityEngine
             if (this is RectTransform rt && src is RectTransform srt)
             {
                 rt.sizeDelta = srt.sizeDelta;
-                rt.pivot = srt.pivot;
             }
         }
 
@@ -146,7 +145,6 @@ namespace UnityEngine
         internal RectTransform() { }
 
         public Vector2 sizeDelta { get; set; } = new Vector2(100f, 100f);
-        internal Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
 
         // Anchors are taken as one point, so the anchored position is the local position's x and y.
         public Vector2 anchoredPosition
@@ -155,6 +153,7 @@ namespace UnityEngine
             set { localPosition = new Vector3(value.x, value.y, localPosition.z); }
         }
 
-        public Rect rect => new Rect(-pivot.x * sizeDelta.x, -pivot.y * sizeDelta.y, sizeDelta.x, sizeDelta.y);
+        // The pivot is the centre.
+        public Rect rect => new Rect(-0.5f * sizeDelta.x, -0.5f * sizeDelta.y, sizeDelta.x, sizeDelta.y);
     }
 }

@@ -49,7 +49,6 @@ namespace UnityEngine.EventSystems
     public partial class PointerEventData
     {
         public Vector2 position { get; set; }
-        public Vector2 delta { get; set; }
 
         public PointerEventData(EventSystem eventSystem)
         {

@@ -107,9 +107,7 @@ namespace UnityEngine.EventSystems
                 Send<IBeginDragHandler>(go, h => h.OnBeginDrag(data));
                 for (int i = 1; i <= Moves; i++)
                 {
-                    Vector2 next = new Vector2(start.x + (x - start.x) * i / Moves, start.y + (y - start.y) * i / Moves);
-                    data.delta = new Vector2(next.x - data.position.x, next.y - data.position.y);
-                    data.position = next;
+                    data.position = new Vector2(start.x + (x - start.x) * i / Moves, start.y + (y - start.y) * i / Moves);
                     Send<IDragHandler>(go, h => h.OnDrag(data));
                 }
                 Send<IEndDragHandler>(go, h => h.OnEndDrag(data));

@@ -15,10 +15,7 @@ namespace UnityEngine
 
     public enum ThreadPriority
     {
-        Low = 0,
-        BelowNormal = 1,
-        Normal = 2,
-        High = 4
+        Low = 0
     }
 
     public static partial class Application
@@ -43,17 +40,13 @@ namespace UnityEngine
             set { _persistentDataPath = value; }
         }
 
-        public static string temporaryCachePath => Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "engine-standin", "cache")).FullName;
-
         public static RuntimePlatform platform { get; set; } = RuntimePlatform.LinuxPlayer;
 
         public static bool isMobilePlatform => platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer;
 
         public static int targetFrameRate { get; set; } = -1;
 
-        public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.Normal;
-
-        public static string version { get; set; } = "1.0";
+        public static ThreadPriority backgroundLoadingPriority { get; set; }
 
         private static string FindAssets(string start)
         {

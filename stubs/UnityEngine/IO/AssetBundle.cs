@@ -67,21 +67,9 @@ namespace UnityEngine
 
         private static bool IsPart(Type t) => t == typeof(GameObject) || typeof(Component).IsAssignableFrom(t);
 
-        public string[] GetAllAssetNames() => Assets.Select(a => a.name).Distinct().ToArray();
-
-        public bool Contains(string name) => Assets.Any(a => a.name == name);
-
-        public Object[] LoadAllAssets() => LoadAllAssets(typeof(Object));
-
         public T[] LoadAllAssets<T>() where T : Object => LoadAllAssets(typeof(T)).Cast<T>().ToArray();
 
         public Object[] LoadAllAssets(Type type) => Assets.Where(a => type.IsAssignableFrom(a.type)).Select(Make).ToArray();
-
-        public T LoadAsset<T>(string name) where T : Object
-        {
-            var asset = Assets.FirstOrDefault(a => a.name == name && typeof(T).IsAssignableFrom(a.type));
-            return asset.name == null ? null : (T)Make(asset);
-        }
 
         // Drops the bundle; with true also destroys the assets it handed out.
         public void Unload(bool unloadAllLoadedObjects)

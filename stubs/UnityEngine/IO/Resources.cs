@@ -26,8 +26,6 @@ namespace UnityEngine
 
         public static Object Load(string path) => Load(path, typeof(Object));
 
-        public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
-
         public static Object Load(string path, Type systemTypeInstance)
         {
             string dir = Path.Combine(Root, Path.GetDirectoryName(path) ?? "");

@@ -207,11 +207,10 @@ namespace UnityEngine
         }
 
         public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f)
         {
-            return new Sprite { texture = texture, rect = rect, name = texture != null ? texture.name : "" };
+            return new Sprite { texture = texture, name = texture != null ? texture.name : "" };
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's Vector4 (UnityEngine): plain four-component data with its conversions.
+// Stand-in for the Unity engine's Vector4 (UnityEngine): plain four-component data, made from a Vector2.
 using System.Globalization;
 
 namespace UnityEngine
@@ -18,8 +18,6 @@ namespace UnityEngine
             this.w = w;
         }
 
-        public static implicit operator Vector4(Vector3 v) => new Vector4(v.x, v.y, v.z, 0f);
-        public static implicit operator Vector3(Vector4 v) => new Vector3(v.x, v.y, v.z);
         public static implicit operator Vector4(Vector2 v) => new Vector4(v.x, v.y, 0f, 0f);
 
         public override string ToString()

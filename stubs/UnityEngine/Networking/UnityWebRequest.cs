@@ -53,30 +53,7 @@ namespace UnityEngine.Networking
 
         public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri, "GET", new DownloadHandlerBuffer());
 
-        public static UnityWebRequest Post(string uri, string postData)
-        {
-            var request = new UnityWebRequest(uri, "POST", new DownloadHandlerBuffer(), new UploadHandlerRaw(Encoding.UTF8.GetBytes(postData ?? "")));
-            request.uploadHandler.contentType = "application/x-www-form-urlencoded";
-            return request;
-        }
-
-        public static UnityWebRequest Post(string uri, WWWForm formData)
-        {
-            var request = new UnityWebRequest(uri, "POST", new DownloadHandlerBuffer(), new UploadHandlerRaw(formData.data));
-            request.uploadHandler.contentType = formData.headers["Content-Type"];
-            return request;
-        }
-
-        public static UnityWebRequest Put(string uri, byte[] bodyData) => new UnityWebRequest(uri, "PUT", new DownloadHandlerBuffer(), new UploadHandlerRaw(bodyData));
-
-        public static UnityWebRequest Put(string uri, string bodyData) => Put(uri, Encoding.UTF8.GetBytes(bodyData ?? ""));
-
-        public static UnityWebRequest Delete(string uri) => new UnityWebRequest(uri, "DELETE");
-
         public static UnityWebRequest GetAssetBundle(string uri, uint crc = 0) => new UnityWebRequest(uri, "GET", new DownloadHandlerAssetBundle());
-
-        public static UnityWebRequest GetAssetBundle(string uri, Hash128 hash, uint crc = 0) =>
-            GetAssetBundle(uri, new CachedAssetBundle { name = Path.GetFileName(uri.Split('?')[0]), hash = hash }, crc);
 
         // A bundle already in Caching.currentCacheForWriting under this name and hash is read from there.
         public static UnityWebRequest GetAssetBundle(string uri, CachedAssetBundle cachedAssetBundle, uint crc = 0)
@@ -96,7 +73,7 @@ namespace UnityEngine.Networking
         {
             _sentFrame = Time.frameCount;
             string source = _cacheFile != null && File.Exists(_cacheFile) ? _cacheFile : url;
-            _task = WebTransfer.Send(source, method, uploadHandler?.data, uploadHandler?.contentType, _headers, timeout, _abort.Token);
+            _task = WebTransfer.Send(source, method, uploadHandler?.data, _headers, timeout, _abort.Token);
             return new UnityWebRequestAsyncOperation(this);
         }
 
@@ -149,7 +126,6 @@ namespace UnityEngine.Networking
     public partial class UploadHandler
     {
         public byte[] data { get; protected set; }
-        public string contentType { get; set; }
     }
 
     public partial class UploadHandlerRaw : UploadHandler

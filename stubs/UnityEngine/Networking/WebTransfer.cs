@@ -28,7 +28,7 @@ namespace UnityEngine.Networking
             Timeout = Timeout.InfiniteTimeSpan
         };
 
-        public static Task<WebResult> Send(string url, string method, byte[] body, string contentType,
+        public static Task<WebResult> Send(string url, string method, byte[] body,
             Dictionary<string, string> headers, int timeoutSeconds, CancellationToken abort)
         {
             bool isHttp = url.StartsWith("http://", StringComparison.OrdinalIgnoreCase) || url.StartsWith("https://", StringComparison.OrdinalIgnoreCase);
@@ -45,7 +45,7 @@ namespace UnityEngine.Networking
                 return Task.FromResult(WebResult.Failed("Cannot resolve destination host"));
             }
             // Off the caller's synchronization context: the frame loop never yields to it.
-            return Task.Run(() => SendHttp(uri, method, body, contentType, headers, timeoutSeconds, abort));
+            return Task.Run(() => SendHttp(uri, method, body, headers, timeoutSeconds, abort));
         }
 
         private static WebResult ReadFile(string url)
@@ -61,7 +61,7 @@ namespace UnityEngine.Networking
             }
         }
 
-        private static async Task<WebResult> SendHttp(Uri uri, string method, byte[] body, string contentType,
+        private static async Task<WebResult> SendHttp(Uri uri, string method, byte[] body,
             Dictionary<string, string> headers, int timeoutSeconds, CancellationToken abort)
         {
             using var cts = CancellationTokenSource.CreateLinkedTokenSource(abort);
@@ -73,7 +73,7 @@ namespace UnityEngine.Networking
             if (body != null)
             {
                 request.Content = new ByteArrayContent(body);
-                request.Content.Headers.TryAddWithoutValidation("Content-Type", contentType ?? "application/octet-stream");
+                request.Content.Headers.TryAddWithoutValidation("Content-Type", "application/octet-stream");
             }
             foreach (var header in headers)
             {

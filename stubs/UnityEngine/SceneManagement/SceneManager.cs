@@ -14,7 +14,6 @@ namespace UnityEngine.SceneManagement
     internal sealed class SceneData
     {
         internal string name;
-        internal bool loaded;
     }
 
     public partial struct Scene
@@ -22,21 +21,14 @@ namespace UnityEngine.SceneManagement
         internal SceneData data;
 
         public string name => data?.name;
-        public bool isLoaded => IsValid() && data.loaded;
         public bool IsValid() => data != null && SceneManager.loadedScenes.Contains(data);
-
-        public GameObject[] GetRootGameObjects()
-        {
-            SceneData d = data;
-            return EngineHost.RootObjects.Where(o => o.sceneData == d).ToArray();
-        }
     }
 
     public static partial class SceneManager
     {
         internal static readonly List<SceneData> loadedScenes = new List<SceneData>();
         internal static SceneData activeScene;
-        internal static readonly SceneData dontDestroyScene = new SceneData { name = "DontDestroyOnLoad", loaded = true };
+        internal static readonly SceneData dontDestroyScene = new SceneData { name = "DontDestroyOnLoad" };
 
         // Inside a frame the load happens at the start of the next one, as the engine does; called by
         // the host between frames it happens at once.
@@ -81,7 +73,6 @@ namespace UnityEngine.SceneManagement
             loadedScenes.Add(scene);
             if (mode == LoadSceneMode.Single || activeScene == null) activeScene = scene;
             EngineHost.Build(scene, EngineHost.sceneBuilders[sceneName]);
-            scene.loaded = true;
         }
 
         static void Unload(SceneData scene)

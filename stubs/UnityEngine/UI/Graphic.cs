@@ -18,10 +18,7 @@ namespace UnityEngine.UI
     {
         public enum Type
         {
-            Simple,
-            Sliced,
-            Tiled,
-            Filled
+            Tiled = 2
         }
 
         public Sprite sprite { get; set; }

@@ -93,20 +93,9 @@ namespace UnityEngine.UI
         }
 
         float _value;
-        float _minValue;
         float _maxValue = 1f;
 
         public SliderEvent onValueChanged { get; set; } = new SliderEvent();
-
-        public float minValue
-        {
-            get => _minValue;
-            set
-            {
-                _minValue = value;
-                Set(_value);
-            }
-        }
 
         public float maxValue
         {
@@ -124,10 +113,10 @@ namespace UnityEngine.UI
             set => Set(value);
         }
 
-        // Keeps the value within [minValue, maxValue]; listeners hear only real changes.
+        // Keeps the value within [0, maxValue]; listeners hear only real changes.
         void Set(float v)
         {
-            v = System.Math.Min(System.Math.Max(v, _minValue), _maxValue);
+            v = System.Math.Min(System.Math.Max(v, 0f), _maxValue);
             if (v != _value)
             {
                 _value = v;
