@@ -19,7 +19,7 @@ namespace LEGO.Base
             None
         }
 
-        public static LogCategory Level { get; private set; } = LogCategory.Verbose;
+        private static LogCategory _level = LogCategory.Verbose;
 
         /// <summary>
         /// Takes a level by name, ignoring case; an unknown name leaves the level as it is.
@@ -29,26 +29,20 @@ namespace LEGO.Base
             LogCategory category;
             if (Enum.TryParse(level, true, out category))
             {
-                Level = category;
+                _level = category;
             }
         }
 
         public static void LogInfo(string format, params object[] args)
         {
-            if (Level <= LogCategory.Verbose)
+            if (_level <= LogCategory.Verbose)
                 Debug.Log(Format(format, args));
         }
 
         public static void LogWarning(string format, params object[] args)
         {
-            if (Level <= LogCategory.Warning)
+            if (_level <= LogCategory.Warning)
                 Debug.LogWarning(Format(format, args));
-        }
-
-        public static void LogError(string format, params object[] args)
-        {
-            if (Level <= LogCategory.Error)
-                Debug.LogError(Format(format, args));
         }
 
         /// <summary>
@@ -56,7 +50,8 @@ namespace LEGO.Base
         /// </summary>
         public static void LogError<TException>(string format, params object[] args) where TException : Exception
         {
-            LogError(typeof(TException).Name + ": " + Format(format, args));
+            if (_level <= LogCategory.Error)
+                Debug.LogError(typeof(TException).Name + ": " + Format(format, args));
         }
 
         private static string Format(string format, object[] args)

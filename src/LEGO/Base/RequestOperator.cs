@@ -116,7 +116,8 @@ namespace LEGO.Base
         }
 
         /// <summary>
-        /// Where a finished entity reports back; its callbacks have been answered by then.
+        /// Where a finished entity reports back, just before its own callbacks run: it leaves the
+        /// operator and the next waiting entities start.
         /// </summary>
         public void OnEntityComplete(EntityStatus status, Entity caller = null)
         {
@@ -134,7 +135,7 @@ namespace LEGO.Base
         /// </summary>
         public void StopDownloads()
         {
-            Cancel(_queue.Concat(_running.Keys).ToList());
+            Cancel(_queue.Concat(_running.Keys));
         }
 
         private void Cancel(IEnumerable<Entity> entities)

@@ -11,7 +11,7 @@ namespace LEGO.Base
         /// <summary>
         /// Dots per inch assumed when the screen does not report its own.
         /// </summary>
-        public const float DefaultDpi = 160f;
+        private const float DefaultDpi = 160f;
 
         /// <summary>
         /// Reads "x,y,z"; missing or unreadable components are zero.

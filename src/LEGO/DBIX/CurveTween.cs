@@ -1,4 +1,3 @@
-using System;
 using System.Collections;
 using UnityEngine;
 
@@ -30,7 +29,6 @@ namespace LEGO.DBIX
 		protected AnimationCurve tweenCurve;
 
 		private Coroutine _tweenCoroutine;
-		private Action _onComplete;
 
 #endregion
 
@@ -47,7 +45,7 @@ namespace LEGO.DBIX
 		/// from the point is blended in the transform's own frame. Returns false, with the
 		/// transform set to the target, when it is already there and no tween is needed.
 		/// </summary>
-		public bool TweenAroundPoint(Vector3 targetPosition, Quaternion targetRotation, Vector3 startPoint, Vector3 targetPoint, Action onComplete = null)
+		public bool TweenAroundPoint(Vector3 targetPosition, Quaternion targetRotation, Vector3 startPoint, Vector3 targetPoint)
 		{
 			EndTween(EndCurveTweenType.CURRENT, false);
 
@@ -55,19 +53,17 @@ namespace LEGO.DBIX
 			{
 				transform.position = targetPosition;
 				transform.rotation = targetRotation;
-				onComplete?.Invoke();
 				return false;
 			}
 
-			_onComplete = onComplete;
 			IsCurveTweenRunning = true;
 			_tweenCoroutine = StartCoroutine(TweenAroundPointCoroutine(targetPosition, targetRotation, startPoint, targetPoint));
 			return true;
 		}
 
 		/// <summary>
-		/// Stops the running tween. CURRENT leaves the transform where the tween has brought it.
-		/// When callOnComplete is set, the tween's completion callback runs as if it had finished.
+		/// Stops the running tween, leaving the transform where the tween has brought it (CURRENT,
+		/// the only end type). No completion callback is held, so callOnComplete changes nothing.
 		/// </summary>
 		public void EndTween(EndCurveTweenType endType, bool callOnComplete)
 		{
@@ -77,16 +73,7 @@ namespace LEGO.DBIX
 				_tweenCoroutine = null;
 			}
 
-			bool wasRunning = IsCurveTweenRunning;
 			IsCurveTweenRunning = false;
-
-			Action onComplete = _onComplete;
-			_onComplete = null;
-
-			if (wasRunning && callOnComplete)
-			{
-				onComplete?.Invoke();
-			}
 		}
 
 		private IEnumerator TweenAroundPointCoroutine(Vector3 targetPosition, Quaternion targetRotation, Vector3 startPoint, Vector3 targetPoint)
@@ -116,7 +103,7 @@ namespace LEGO.DBIX
 			transform.rotation = targetRotation;
 
 			_tweenCoroutine = null;
-			EndTween(EndCurveTweenType.CURRENT, true);
+			IsCurveTweenRunning = false;
 		}
 	}
 }

@@ -95,7 +95,7 @@ namespace LEGO.DBIX
 
         public static bool IsStickerBrick(this Brick brick)
         {
-            return brick.Parts.Exists(p => p.PartType == Part.Type.sticker);
+            return GetStickerPart(brick) != null;
         }
 
         public static bool IsFlexBrick(this Brick brick)

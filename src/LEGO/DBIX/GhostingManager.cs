@@ -13,7 +13,7 @@ namespace LEGO.DBIX
     {
         private readonly BiPlayer _biPlayer;
         private readonly List<StepBrick> _ghostedBricks = new List<StepBrick>();
-        private Dictionary<Brick, StepBrick> _stepBricks = new Dictionary<Brick, StepBrick>();
+        private readonly Dictionary<Brick, StepBrick> _stepBricks = new Dictionary<Brick, StepBrick>();
         private bool _ghostMode;
 
         public GhostingManager(BiPlayer biPlayer)
@@ -42,7 +42,7 @@ namespace LEGO.DBIX
         private void OnBiLoaded()
         {
             _ghostedBricks.Clear();
-            _stepBricks = new Dictionary<Brick, StepBrick>();
+            _stepBricks.Clear();
             foreach (StepBrick stepBrick in _biPlayer.PathBricks)
             {
                 _stepBricks[stepBrick.Brick] = stepBrick;

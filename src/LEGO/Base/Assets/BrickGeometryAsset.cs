@@ -11,12 +11,12 @@ namespace LEGO.Base.Assets
         /// <summary>
         /// How far decoration surfaces are pushed out along their facing, so they show above the shell.
         /// </summary>
-        public const float DecorationSurfaceOffset = 0.001f;
+        private const float DecorationSurfaceOffset = 0.001f;
 
         /// <summary>
         /// The scale given to bricks when ScaleDownBricks is set, leaving a seam between neighbours.
         /// </summary>
-        public const float ScaledDownBrickScale = 0.995f;
+        private const float ScaledDownBrickScale = 0.995f;
 
         public static bool OffsetDecorationSurfaces { get; set; }
         public static bool ScaleDownBricks { get; set; }

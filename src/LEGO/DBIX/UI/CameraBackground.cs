@@ -30,7 +30,7 @@ namespace LEGO.DBIX.UI
         /// </summary>
         public void SetTexture(string textureName)
         {
-            backgroundImage.texture = AssetCache.GetLazyLoadResourceEntity<Texture2D>(LEGOApplication.Active.AppName + "/FranchiseBackgrounds/" + textureName);
+            backgroundImage.texture = AssetCache.GetLazyLoadResourceEntity<Texture2D>(LEGOApplication.Active.AppName + AssetCache.PATH_SEPARATOR + AssetCache.FRANCHISE_BACKGROUNDS_PATH + textureName);
         }
     }
 }

@@ -37,9 +37,9 @@ namespace LEGO.DBIX.UI
 
         /// <summary>
         /// Delivers a drop at a screen position to the first enabled trashcan that accepts drops
-        /// and contains it; returns whether one took it.
+        /// and contains it.
         /// </summary>
-        public static bool DropAt(Vector2 screenPosition)
+        public static void DropAt(Vector2 screenPosition)
         {
             for (int i = 0; i < enabledTrashcans.Count; i++)
             {
@@ -48,10 +48,9 @@ namespace LEGO.DBIX.UI
                 {
                     trashcan.canDrop = false;
                     trashcan.ItemDroppedEvent?.Invoke();
-                    return true;
+                    return;
                 }
             }
-            return false;
         }
 
         private bool Contains(Vector2 screenPosition)
