@@ -137,16 +137,9 @@ namespace AssemblyCSharp.Tests.ChoosePath
         [Fact]
         public void APathThatTheBuildingInstructionLacksEndsInTheBrokenDataPopup()
         {
-            string data = Path.Combine(PersistentPath, "Assets");
-            foreach (string file in Directory.GetFiles(TestPaths.Assets, "*", SearchOption.AllDirectories))
-            {
-                string copy = Path.Combine(data, Path.GetRelativePath(TestPaths.Assets, file));
-                Directory.CreateDirectory(Path.GetDirectoryName(copy));
-                File.Copy(file, copy);
-            }
+            string data = UseAssetsCopy();
             string recipe = Path.Combine(data, "OfflineFiles", "SKUs", "10001", "10001.xml");
             File.WriteAllText(recipe, File.ReadAllText(recipe).Replace("\"Roof\"", "\"Garden\""));
-            Application.dataPath = data;
             ChoosePathUI chooser = Open();
             Click("SubmodelElement(Clone)");
 

@@ -71,18 +71,11 @@ namespace AssemblyCSharp.Tests.StepAids
         /// </summary>
         private void UseSampleWithABiggerFirstStep()
         {
-            string data = Path.Combine(PersistentPath, "Assets");
-            foreach (string file in Directory.GetFiles(TestPaths.Assets, "*", SearchOption.AllDirectories))
-            {
-                string copy = Path.Combine(data, Path.GetRelativePath(TestPaths.Assets, file));
-                Directory.CreateDirectory(Path.GetDirectoryName(copy));
-                File.Copy(file, copy);
-            }
+            string data = UseAssetsCopy();
             string house = Path.Combine(data, "OfflineFiles", "SKUs", "10001", "house.lxfml");
             File.WriteAllText(house, File.ReadAllText(house)
                 .Replace("</Bricks>", Brick(5, 3001) + Brick(6, 3003) + "</Bricks>")
                 .Replace("<In brickRef=\"0\"/>", "<In brickRef=\"0\"/><In brickRef=\"5\"/><In brickRef=\"6\"/>"));
-            Application.dataPath = data;
         }
 
         private static string Brick(int id, int design) => $"<Brick refID=\"{id}\" designID=\"{design}\" uuid=\"brick-{id}\" itemNos=\"{design}21\">"
