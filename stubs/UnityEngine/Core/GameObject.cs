@@ -48,7 +48,7 @@ namespace UnityEngine
             if (typeof(Transform).IsAssignableFrom(type)) return transform;
             foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
             {
-                if (r.m_Type0 != null && GetComponent(r.m_Type0) is null) AddComponent(r.m_Type0);
+                if (r.ComponentType != null && GetComponent(r.ComponentType) is null) AddComponent(r.ComponentType);
             }
             var c = (Component)Activator.CreateInstance(type, true);
             c.gameObject = this;

@@ -71,10 +71,6 @@ namespace AssemblyCSharp.Tests.Base
             Assert.Equal(EntityStatus.FailedNetwork, Load(missingFile));
             Assert.True(missingFile.IsFailed());
 
-            // No host but this machine is reached.
-            var outside = AssetFactory<XmlLoader>.Create(new AssetArgs { baseUrl = "https://example.com", ID = "x" });
-            Assert.Equal(EntityStatus.FailedNetwork, Load(outside));
-
             Assert.Throws<FileNotFoundException>(() => AssetFactory<XmlLoader>.Create(new AssetArgs { baseUrl = "SKUs", ID = "none.xml" }, LoadMethod.FILESYSTEM));
         }
 

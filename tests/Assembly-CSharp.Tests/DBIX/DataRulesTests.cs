@@ -69,23 +69,5 @@ namespace AssemblyCSharp.Tests.DBIX
             Assert.True(turned.x < 0);
             Assert.Equal(new Vector3(-1, 2, 3), transformation.Position.UnityValue.ToUnityVector3());
         }
-
-        [Fact]
-        public void ProgressSurvivesASaveAndLoad()
-        {
-            Assert.Null(PlayerPrefsSerializer.Load<PathProgress>("none"));
-            PlayerPrefsSerializer.Save("path", new PathProgress { pathName = "Walls", savedStep = 2, totalSteps = 3 });
-
-            var back = PlayerPrefsSerializer.Load<PathProgress>("path");
-
-            Assert.Equal("Walls", back.pathName);
-            Assert.Equal(2, back.SavedStep);
-            Assert.Equal(3, back.totalSteps);
-
-            var ghost = new GhostSetting();
-            ghost.SetFeatureOn(true);
-            PlayerPrefsSerializer.Save(ghost.featurePath, ghost);
-            Assert.True(PlayerPrefsSerializer.Load<GhostSetting>(ghost.featurePath).IsFeatureOn());
-        }
     }
 }

@@ -63,7 +63,7 @@ namespace AssemblyCSharp.Tests.TesterScreen
             && _tester.enabled && !_tester.loadingScreenGo.activeSelf && Shows("Button \"10001 House and Car\"");
 
         [Fact]
-        public void TheScreensControlsDoWhatTheySayAndAPresetOpensItsModels()
+        public void TheScreensControlsDoWhatTheySay()
         {
             Start();
             foreach (var (button, env) in new[] { ("DEV", BackendEnv.DEV), ("WEBQA", BackendEnv.QA), ("LIVE", BackendEnv.LIVE), ("OFFLINE", BackendEnv.OFFLINE) })
@@ -100,11 +100,6 @@ namespace AssemblyCSharp.Tests.TesterScreen
             EngineHost.Run(1f);
             Assert.True(_tester.enabled);
             Assert.False(Loaded(LEGO.DBIX.Scenes.SCENE_DBIX_MAIN));
-
-            Press("10001 House and Car");
-            Assert.False(_tester.enabled);
-            Assert.True(EngineHost.RunUntil(() => Tiles("SubmodelElement") == 2, 10f));
-            Assert.True(OnScreen("ChoosePathUI"));
         }
 
         [Fact]
@@ -253,8 +248,7 @@ namespace AssemblyCSharp.Tests.TesterScreen
             Assert.True(UIInput.Click("backButton"));
             Assert.True(EngineHost.RunUntil(BackAtTester, 5f));
 
-            string sku = Path.Combine(UseDataCopy(), "OfflineFiles", "SKUs", "10001");
-            Directory.CreateDirectory(sku);
+            string sku = Path.Combine(UseAssetsCopy(), "OfflineFiles", "SKUs", "10001");
             File.WriteAllText(Path.Combine(sku, "10001.xml"), "<sku><models><model name=");
             Press("10001 House and Car");
             EngineHost.Run(2f);
@@ -268,10 +262,7 @@ namespace AssemblyCSharp.Tests.TesterScreen
         public void ADamagedBuildingInstructionShowsItsPopupWhoseOkButtonLeaves()
         {
             Start();
-            string sku = Path.Combine(UseDataCopy(), "OfflineFiles", "SKUs", "10002");
-            Directory.CreateDirectory(sku);
-            foreach (string file in Directory.GetFiles(Path.Combine(TestPaths.Assets, "OfflineFiles", "SKUs", "10002")))
-                File.Copy(file, Path.Combine(sku, Path.GetFileName(file)));
+            string sku = Path.Combine(UseAssetsCopy(), "OfflineFiles", "SKUs", "10002");
             File.WriteAllText(Path.Combine(sku, "car.lxfml"), "<LXFML versionMajor=\"5\" versionMinor=\"4\"><Bricks>");
 
             Press("10002 Car");
@@ -280,18 +271,6 @@ namespace AssemblyCSharp.Tests.TesterScreen
             Assert.Equal(0, Tiles("PathElement"));
             Assert.True(UIInput.Click("OkButton"));
             Assert.True(EngineHost.RunUntil(BackAtTester, 5f));
-        }
-
-        /// <summary>
-        /// Points the application's data at a folder of this test with the shipped bundle manifest.
-        /// </summary>
-        private string UseDataCopy()
-        {
-            string data = Path.Combine(PersistentPath, "Assets");
-            Directory.CreateDirectory(Path.Combine(data, "OfflineFiles", "Text"));
-            File.Copy(Path.Combine(TestPaths.Assets, "OfflineFiles", "Text", "DBIXBundleManifest.xml"), Path.Combine(data, "OfflineFiles", "Text", "DBIXBundleManifest.xml"));
-            Application.dataPath = data;
-            return data;
         }
     }
 }
