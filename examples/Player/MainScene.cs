@@ -15,7 +15,21 @@ namespace Player
         /// The tester's entry scene: the tester screen with its preset SKUs, and the player's
         /// application with its loading screen, popups and sounds.
         /// </summary>
-        static void MainScene()
+        static void MainScene() => TesterScene(false);
+
+        /// <summary>
+        /// The same scene started by the integration hub, the hosting platform, which hands the
+        /// tester its configuration.
+        /// </summary>
+        static void IntegrationHub() => TesterScene(true);
+
+        /// <summary>
+        /// Stand-in for the hosting platform's entry scene, which the tester's "<-" goes to: it holds
+        /// only its name.
+        /// </summary>
+        static void EntryPointStandalone() => Obj("EntryPoint_Standalone", null);
+
+        static void TesterScene(bool useIntegrationHub)
         {
             GameObject loadingScreen = LoadingScreen();
             DBIXPopupGUI popupGUI = PopupGUI();
@@ -28,10 +42,12 @@ namespace Player
 
             Add<TesterDBIX>(Obj("TesterDBIX", null),
                 ("DbixApplication", application), ("DbixAppConfig", TesterSettings), ("DebugUiPrefab", DebugUIPrefab), ("loadingScreenGo", loadingScreen),
+                ("UseIntegrationHub", useIntegrationHub),
                 ("skuList", new List<TesterDBIX.SkuListing>
                 {
                     new TesterDBIX.SkuListing { name = "10001 House and Car", id = "10001", franchise = TesterDBIX.SkuListing.Franchise.City },
                     new TesterDBIX.SkuListing { name = "10002 Car", id = "10002", franchise = TesterDBIX.SkuListing.Franchise.Creator },
+                    new TesterDBIX.SkuListing { name = "10003 Car for a newer app", id = "10003", franchise = TesterDBIX.SkuListing.Franchise.Creator },
                 }));
         }
 

@@ -24,7 +24,7 @@ namespace Player
         {
             if (args.Length == 0)
             {
-                Console.WriteLine("usage: Player SCENE   (commands on standard input: click, type, slide, drag, pan, pinch, tap, wait, show, quit; NAME#N is the N-th object named NAME)");
+                Console.WriteLine("usage: Player SCENE   (commands on standard input: click, type, slide, drag, pan, pinch, tap, key, wait, show, quit; NAME#N is the N-th object named NAME)");
                 return 2;
             }
             CultureInfo.DefaultThreadCurrentCulture = CultureInfo.InvariantCulture;
@@ -80,6 +80,11 @@ namespace Player
                     return true;
                 case "tap":
                     TouchKit.HostTap(new Vector2(Number(parts[1]), Number(parts[2])), parts.Length > 3 ? (int)Number(parts[3]) : 1);
+                    return true;
+                case "key":
+                    if (!Enum.TryParse(rest, out KeyCode key))
+                        return false;
+                    Input.PressKey(key);
                     return true;
                 case "wait":
                     EngineHost.Run(Number(parts[1]));

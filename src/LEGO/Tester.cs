@@ -62,10 +62,18 @@ namespace LEGO
         }
 
         /// <summary>
-        /// No integration hub runs here, so setup goes on at once.
+        /// Stand-in for the integration hub, the hosting platform, which is not here: it creates the
+        /// bridge object for the app and a rig that hands the tester's start settings over as its
+        /// configuration and calls back; then setup goes on.
         /// </summary>
         protected void SetupIntegrationHub(Action onReady)
         {
+            ABBridge = new GameObject("ABBridge");
+            Rig = configurationReceived =>
+            {
+                Debug.Log("Integration hub: configuration " + Environment + ", " + ChosenLocale);
+                configurationReceived();
+            };
             onReady();
         }
 

@@ -52,6 +52,7 @@ namespace LEGO.DBIX
 		private readonly DBIXAppSettings _appSettings;
 		private DbixApplication _application;
 		private Action<bool> _onSkuLoaded;
+		private bool _skuLoaded;
 
 		public DBIXManager(DBIXAppSettings appSettings)
 		{
@@ -92,17 +93,20 @@ namespace LEGO.DBIX
 		}
 
 		/// <summary>
-		/// Loads the DBIX scenes for the loaded SKU; onLoaded runs once they are set up.
+		/// Loads the DBIX scenes for the loaded SKU; onLoaded runs once they are set up. After a
+		/// failed SKU nothing loads: the loading screen's back button leaves.
 		/// </summary>
 		public void LoadDbix(Action onLoaded)
 		{
-			_application.LoadDbixScene(onLoaded);
+			if (_skuLoaded)
+				_application.LoadDbixScene(onLoaded);
 		}
 
 		private void SkuDraftLoaded(SkuDraft skuDraft)
 		{
 			_application.OnSkuDraftLoaded -= SkuDraftLoaded;
-			_onSkuLoaded?.Invoke(skuDraft != null);
+			_skuLoaded = skuDraft != null;
+			_onSkuLoaded?.Invoke(_skuLoaded);
 		}
 
 		private static GameObject RootOf(GameObject go)

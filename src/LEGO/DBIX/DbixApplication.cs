@@ -127,6 +127,7 @@ namespace LEGO.DBIX
 
 			//First load locator with locale to get locale for config asset. This ensures we have everything ready before rendering our first step.
 			LocalizationManger.LoadLocalization(args.Locale);
+			popupGUI.LocalizePanels("GUI/");
 
 			Asset.Tracking = Tracking.Instance;
 			// These handlers are removed again in ExitToParentApp; Main must be the same object at

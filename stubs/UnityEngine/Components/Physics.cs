@@ -106,20 +106,21 @@ namespace UnityEngine
 
     public static partial class Physics
     {
-        // The nearest enabled collider of an active object that the ray enters, skipping the Ignore Raycast layer.
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo)
+        // The nearest enabled collider of an active object on a layer of layerMask that the ray enters
+        // within maxDistance, skipping the Ignore Raycast layer.
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = -1)
         {
             hitInfo = default(RaycastHit);
             bool found = false;
             foreach (GameObject go in EngineHost.AllObjects)
             {
-                if (!go.activeInHierarchy || go.layer == 2)
+                if (!go.activeInHierarchy || go.layer == 2 || (layerMask & (1 << go.layer)) == 0)
                 {
                     continue;
                 }
                 foreach (Collider c in go.GetComponents<Collider>())
                 {
-                    if (c.enabled && c.Hit(ray, out float d) && (!found || d < hitInfo.distance))
+                    if (c.enabled && c.Hit(ray, out float d) && d <= maxDistance && (!found || d < hitInfo.distance))
                     {
                         found = true;
                         hitInfo = new RaycastHit { collider = c, distance = d };
@@ -138,7 +139,9 @@ namespace UnityEngine
             "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", ""
         };
 
-        public static implicit operator LayerMask(int value) => new LayerMask();
+        public int value { get; set; }
+
+        public static implicit operator LayerMask(int value) => new LayerMask { value = value };
 
         public static int NameToLayer(string layerName)
         {

@@ -39,8 +39,9 @@ namespace UnityEngine.EventSystems
         }
 
         // A touch on the screen also goes down on the nearest collider that an active camera with a
-        // PhysicsRaycaster sees under it, as the engine's event system finds it: that object gets the
-        // pointer down, and the pointer up when the touch lifts. TouchKit's host gestures call these.
+        // PhysicsRaycaster sees under it on a layer of the raycaster's event mask, as the engine's event
+        // system finds it: that object gets the pointer down, and the pointer up when the touch lifts.
+        // TouchKit's host gestures call these.
         static GameObject pressed;
 
         internal static void TouchDown(Vector2 screen)
@@ -51,7 +52,7 @@ namespace UnityEngine.EventSystems
                 .OrderByDescending(c => c.depth);
             foreach (Camera camera in cameras)
             {
-                if (Physics.Raycast(camera.ScreenPointToRay(screen), out RaycastHit hit))
+                if (Physics.Raycast(camera.ScreenPointToRay(screen), out RaycastHit hit, float.PositiveInfinity, camera.GetComponent<PhysicsRaycaster>().eventMask.value))
                 {
                     pressed = hit.collider.gameObject;
                     PointerEventData data = new PointerEventData(EventSystem.current) { position = screen };

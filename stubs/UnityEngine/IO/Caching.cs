@@ -51,6 +51,7 @@ namespace UnityEngine
 
         public static bool ClearCache()
         {
+            _ = defaultCache;
             return Caches.All(c => c.ClearCache());
         }
     }

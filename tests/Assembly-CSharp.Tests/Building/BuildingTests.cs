@@ -101,6 +101,8 @@ namespace AssemblyCSharp.Tests.Building
             Click("nextStepButton");
             Click("nextStepButton");
             Click("nextStepButton");
+            // A step back keeps the furthest step reached.
+            Click("prevStepButton");
             var seen = new List<string>();
             Bi.OnPostStep += () => seen.Add(Bi.CurrentStep + ": " + string.Join(" ", Shown()));
 

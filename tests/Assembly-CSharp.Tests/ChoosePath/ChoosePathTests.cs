@@ -158,6 +158,8 @@ namespace AssemblyCSharp.Tests.ChoosePath
             ChoosePathUI chooser = Open();
             Click("SubmodelElement(Clone)");
 
+            Click("moreButton");
+            Assert.Equal("menuOpenSprite", Part<Image>(chooser, "MoreButtonImage").sprite.name);
             Click("InfoButton");
             Assert.Equal("10001-0", Part<TextMeshProUGUI>(chooser, "skuText").text);
             Click("InfoCloseButton");
@@ -176,6 +178,9 @@ namespace AssemblyCSharp.Tests.ChoosePath
 
             Click("backButton");
             Click("SubmodelElement(Clone)#2");
+            Click("InfoButton");
+            Assert.Equal("10001-1", Part<TextMeshProUGUI>(chooser, "skuText").text);
+            Click("InfoCloseButton");
             PathElement chassis = Tiles<PathElement>()[0];
             Click("CheckMarkButton");
             trashcan = Part<TrashcanController>(chassis, "Trashcan").transform.position;

@@ -41,10 +41,13 @@ namespace AssemblyCSharp.Tests.StepAids
             Assert.Equal(EopManager.EopState.SMALL, Eop.State);
             Assert.True(View.rect.width < 0.5f);
             Assert.True(Vector3.Angle(facing, part.forward) < 0.1f);
-            // The small panel's button opens and closes it.
+            // The small panel's button opens and closes it; so does the device's back key.
             Click("EopButton", 1f);
             Assert.Equal(EopManager.EopState.FULLSCREEN, Eop.State);
             Click("EopButton", 1f);
+            Assert.Equal(EopManager.EopState.SMALL, Eop.State);
+            Click("EopButton", 1f);
+            Host("key Escape", 1f);
             Assert.Equal(EopManager.EopState.SMALL, Eop.State);
 
             // Step 2 shows its part as the built sub-build.
@@ -64,6 +67,20 @@ namespace AssemblyCSharp.Tests.StepAids
             Click("nextStepButton", 2f);
             Assert.Equal(EopManager.EopState.HIDDEN, Eop.State);
             Assert.Empty(Entries());
+
+            // 10002's path starts on a step with no list: with the full-screen list on, Next still goes on.
+            Click("exitBiButton", 2f);
+            Click("backButton", 1f);
+            Click("backButton", 2f);
+            Assert.True(GUIRecorder.Press("10002 Car"));
+            Assert.True(EngineHost.RunUntil(() => Shows("PathElement(Clone)"), 10f));
+            EngineHost.Run(1f);
+            Click("PathElement(Clone)");
+            Assert.True(EngineHost.RunUntil(() => Bi.CurrentPath == "Chassis" && Panel.gameObject.activeInHierarchy, 10f));
+            EngineHost.Run(1f);
+            Assert.Equal(EopManager.EopState.HIDDEN, Eop.State);
+            Click("nextStepButton", 2f);
+            Assert.Equal(1, Bi.CurrentStep);
         }
 
         /// <summary>

@@ -30,14 +30,21 @@ namespace AssemblyCSharp.Tests.StepAids
             global::Player.Scenes.Register();
             SceneManager.LoadScene("MainScene");
             EngineHost.Run(1f);
-            // Opening a SKU sets the player up, which puts the dbix_en-us texts in the popups.
-            Press("10001 House and Car", 3f);
-            Assert.True(UIInput.Click("backButton"));
-            EngineHost.Run(2f);
+            // No backend can be reached, nor the internet then. The popups have the dbix_en-us texts
+            // as soon as the language is loaded, before the player's screen is set up.
+            foreach (string env in new[] { "WEBQA", "LIVE" })
+            {
+                Press(env, 0.1f);
+                Press("10001 House and Car", 0.1f);
+                Assert.True(EngineHost.RunUntil(() => OnScreen(Constants.INTERNET_LOST_POPUP_NAME), 5f));
+                EngineHost.Run(0.5f);
+                Assert.Equal("No internet connection. Please connect and try again.", Text(Constants.INTERNET_LOST_POPUP_NAME, "TextBody"));
+                Assert.True(UIInput.Click("OkButton"));
+                EngineHost.Run(1f);
+            }
             Assert.Equal("This building instruction could not be read.", Text(Constants.LXFML_DATA_DAMAGED, "TextBody"));
             Assert.Equal("Please update the app to build this set.", Text(Constants.UPGRADE_LEGO_LIFE, "TextBody"));
 
-            // The DEV backend cannot be reached, nor the internet then.
             Press("DEV", 0.1f);
             Press("10001 House and Car", 0.1f);
             Assert.True(EngineHost.RunUntil(() => OnScreen(Constants.INTERNET_LOST_POPUP_NAME), 5f));

@@ -20,10 +20,10 @@ namespace AssemblyCSharp.Tests.TesterScreen
         private const string ConfigGuid = "6f1c2e0a9b8d4c7e8a1b2c3d4e5f6a7b";
         private TesterDBIX _tester;
 
-        private void Start()
+        private void Start(string scene = "MainScene")
         {
             Player.Scenes.Register();
-            SceneManager.LoadScene("MainScene");
+            SceneManager.LoadScene(scene);
             EngineHost.Run(1f);
             _tester = UnityEngine.Object.FindObjectOfType<TesterDBIX>();
         }
@@ -100,6 +100,21 @@ namespace AssemblyCSharp.Tests.TesterScreen
             EngineHost.Run(1f);
             Assert.True(_tester.enabled);
             Assert.False(Loaded(LEGO.DBIX.Scenes.SCENE_DBIX_MAIN));
+
+            // <- goes to the platform's entry scene.
+            Press("<-");
+            Assert.True(Loaded("EntryPoint_Standalone"));
+            Assert.Null(UnityEngine.Object.FindObjectOfType<TesterDBIX>());
+        }
+
+        [Fact]
+        public void WithTheIntegrationHubTheTesterShowsOnceTheHubHandsItsConfigurationOver()
+        {
+            Start(LEGO.DBIX.Scenes.SCENE_INTEGRATION_HUB);
+            Assert.True(_tester.enabled);
+            Assert.NotNull(GameObject.Find("ABBridge"));
+            Press("10002 Car");
+            Assert.True(EngineHost.RunUntil(() => Tiles("PathElement") == 1, 10f));
         }
 
         [Fact]
@@ -151,9 +166,8 @@ namespace AssemblyCSharp.Tests.TesterScreen
         public void ASkuListedForANewerAppVersionIsBlockedWithTheUpgradePopup()
         {
             Start();
-            // The shipped list names 10001 at 3.0, this app's version.
-            DbixApplication.Instance.AppVersion = new Version(2, 9);
-            Press("10001 House and Car");
+            // The shipped list names 10003 at 9.0, above this app's version.
+            Press("10003 Car for a newer app");
             Assert.True(PopupShows("UpgradeLEGOLifePanel"));
             Assert.Contains("TextBody text=\"Please update the app to build this set.\"", Player.Program.Show());
             Assert.Equal(0, Tiles("SubmodelElement"));

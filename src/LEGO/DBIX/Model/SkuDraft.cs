@@ -78,7 +78,7 @@ namespace LEGO.DBIX.Model
 				var model = new Submodel
                 {
                     Name = modelNode.Attributes["name"].Value,
-                    Index = index,
+                    Index = index++,
 					CoverURL = imageUrl,
                     LxfmlURL = modelNode.Attributes["biUrl"].Value,
                     VXID = modelNode.Attributes["vxId"].Value.ToUpperInvariant(),

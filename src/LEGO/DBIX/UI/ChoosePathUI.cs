@@ -200,6 +200,7 @@ namespace LEGO.DBIX.UI
 
         private void ToggleMoreButtonsPanel(bool toggle = true)
         {
+            moreButtonsChoosePath.ToggleOnOff(toggle);
         }
 
         public void SetFranchiseColors()

@@ -598,7 +598,7 @@ namespace LEGO.DBIX.UI
             if (recordHighestStep)
             {
                 shouldShowEOPThisStep = _biPlayer.CurrentStep > highestStep;
-                highestStep = _biPlayer.CurrentStep;
+                highestStep = Mathf.Max(highestStep, _biPlayer.CurrentStep);
                 recordHighestStep = false;
             }
 

@@ -63,7 +63,7 @@ namespace LEGO.DBIX.UI.EOP
         private StepPanelUI _stepPanelUI;
         private EopCamera _eopCamera;
         private List<StepBrick> _bricksList;
-        private List<StepBrickEop> _eopBricksList;
+        private List<StepBrickEop> _eopBricksList = new List<StepBrickEop>();
         private Bounds _areaBounds;
         private StepBrickEop _singleViewBrick;
 
@@ -193,8 +193,7 @@ namespace LEGO.DBIX.UI.EOP
         public void SetActive(bool active)
         {
             // With zero parts the small event still fires so a player waiting for fullscreen to
-            // finish is not left waiting. This reads _eopBricksList, so a step must have been
-            // confirmed first.
+            // finish is not left waiting.
             if (_biPlayer.WaitForFullscreenEopToEnd && _eopBricksList.Count == 0)
             {
                 EOPSmallEvent?.Invoke();
