@@ -94,8 +94,8 @@ namespace UnityEngine
 
         public static void Run(float seconds)
         {
-            double end = Time.unscaledNow + seconds - Epsilon;
-            while (Time.unscaledNow < end) Step();
+            double end = Time.now + seconds - Epsilon;
+            while (Time.now < end) Step();
         }
 
         // A frame, then a moment of real time while requests are out, so that answers from this
@@ -108,10 +108,10 @@ namespace UnityEngine
 
         public static bool RunUntil(Func<bool> condition, float maxSeconds)
         {
-            double end = Time.unscaledNow + maxSeconds - Epsilon;
+            double end = Time.now + maxSeconds - Epsilon;
             while (!condition())
             {
-                if (Time.unscaledNow >= end) return false;
+                if (Time.now >= end) return false;
                 Step();
             }
             return true;

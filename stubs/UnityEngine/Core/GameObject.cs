@@ -23,7 +23,6 @@ namespace UnityEngine
         public Transform transform { get; }
         public GameObject gameObject => this;
         public int layer { get; set; }
-        public string tag { get; set; } = "Untagged";
         public bool activeSelf { get; internal set; } = true;
         // An asset's object (a prefab from a bundle, resources or a scene builder): outside every scene.
         internal bool isTemplate;

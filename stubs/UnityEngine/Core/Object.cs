@@ -108,7 +108,7 @@ namespace UnityEngine
 
         static GameObject CopyTree(GameObject src, Dictionary<Object, Object> map, List<Component> added)
         {
-            var go = new GameObject(src.name) { layer = src.layer, tag = src.tag };
+            var go = new GameObject(src.name) { layer = src.layer };
             go.activeSelf = src.activeSelf;
             go.transform.CopyLocal(src.transform);
             map[src] = go;

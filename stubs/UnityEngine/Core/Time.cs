@@ -6,27 +6,24 @@ namespace UnityEngine
     // The frame clock: the host advances it by a fixed step each frame.
     public static partial class Time
     {
-        internal static double now, unscaledNow;
+        internal static double now;
 
         public static float time => (float)now;
         public static float deltaTime { get; private set; }
-        public static float unscaledTime => (float)unscaledNow;
-        public static float timeScale { get; set; } = 1f;
+        public static float unscaledTime => (float)now;
         public static int frameCount { get; private set; }
 
         internal static void Advance(float step)
         {
             frameCount++;
-            deltaTime = step * timeScale;
+            deltaTime = step;
             now += deltaTime;
-            unscaledNow += step;
         }
 
         internal static void Reset()
         {
-            now = unscaledNow = 0;
+            now = 0;
             deltaTime = 0f;
-            timeScale = 1f;
             frameCount = 0;
         }
     }
