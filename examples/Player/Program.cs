@@ -24,7 +24,7 @@ namespace Player
         {
             if (args.Length == 0)
             {
-                Console.WriteLine("usage: Player SCENE   (commands on standard input: click, type, slide, drag, pan, pinch, tap, wait, show, quit; NAME#N is the N-th object named NAME)");
+                Console.WriteLine("usage: Player SCENE   (commands on standard input: click, type, slide, drag, pan, pinch, tap, wait, send, show, quit; NAME#N is the N-th object named NAME)");
                 return 2;
             }
             CultureInfo.DefaultThreadCurrentCulture = CultureInfo.InvariantCulture;
@@ -84,6 +84,8 @@ namespace Player
                 case "wait":
                     EngineHost.Run(Number(parts[1]));
                     return true;
+                case "send":
+                    return parts.Length > 2 && EngineHost.HostMessage(parts[1], parts[2], parts.Length > 3 ? string.Join(" ", parts.Skip(3)) : null);
                 case "show":
                     Console.Write(Show());
                     return true;

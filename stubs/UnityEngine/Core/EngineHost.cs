@@ -37,6 +37,17 @@ namespace UnityEngine
 
         public static void RegisterScene(string name, Action build) => sceneBuilders[name] = build;
 
+        // A message from the device to the active object named objectName, as the phone's host sends
+        // one: each behaviour on it with that method gets it, with arg when one is given.
+        public static bool HostMessage(string objectName, string method, string arg)
+        {
+            GameObject go = GameObject.Find(objectName);
+            if (go == null) return false;
+            MonoBehaviour[] receivers = go.components.OfType<MonoBehaviour>().Where(mb => Method(mb.GetType(), method, arg) != null).ToArray();
+            foreach (MonoBehaviour mb in receivers) Send(mb, method, arg);
+            return receivers.Length > 0;
+        }
+
         // A prefab asset for scene builders: an object outside every scene that gets no messages
         // and outlives scene loads; Instantiate copies it, active or not as the prefab is.
         public static GameObject Prefab(string name, bool active = true)

@@ -65,7 +65,8 @@ namespace AssemblyCSharp.Tests.Space
             Start();
             Assert.False(Shown("NetworkError"));
 
-            DBiXCommunicator.Instance.ShowInternetWarning();
+            // The device's message that the network is gone, as the Player delivers it.
+            Assert.True(Player.Program.Execute("send DBiXCommunicator ShowInternetWarning"));
             EngineHost.Run(0.5f);
 
             Assert.True(Shown("NetworkError"));
