@@ -137,7 +137,7 @@ namespace Player
             foreach (var label in go.GetComponents<TMP_Text>())
                 text.Append(" text=\"").Append(label.text).Append('"');
             foreach (var image in go.GetComponents<Image>())
-                text.Append(" image=").Append(image.sprite != null ? image.sprite.name : "none");
+                text.Append(" image=").Append(image.sprite != null ? image.sprite.name : "none").Append(image.color.a < 1f ? " alpha=" + image.color.a.ToString("0.##") : "");
             foreach (var raw in go.GetComponents<RawImage>())
                 text.Append(" rawimage=").Append(raw.texture != null ? raw.texture.name : "none");
             foreach (var button in go.GetComponents<Button>())

@@ -3,6 +3,7 @@ using LEGO.DBIX;
 using LEGO.DBIX.Model;
 using LEGO.DBIX.UI;
 using SpaceApp;
+using SpaceApp.FancyUIStuff;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -10,7 +11,10 @@ namespace Player
 {
     public static partial class Scenes
     {
-        public const string SpaceAppScene = "SpaceApp";
+        public const string SplashScene = "Splash";
+
+        /// <summary>The embedding app's scene, under the name that its splash screen loads.</summary>
+        public const string SpaceAppScene = "Launcher";
 
         /// <summary>
         /// The embedding app's settings: the player's scenes load beside the app's, so leaving them
@@ -19,6 +23,17 @@ namespace Player
         public static DBIXAppSettings SpaceAppSettings => _spaceAppSettings ??= Set(Asset<DBIXAppSettings>("SpaceAppDBIXAppSettings"),
             ("LoadScenesAdditively", true), ("StepPanelUIPrefab", StepPanelUIPrefab));
         private static DBIXAppSettings _spaceAppSettings;
+
+        /// <summary>
+        /// The embedding app's start: its splash image, which fades in, and its text; after five
+        /// seconds the splash screen opens the launcher.
+        /// </summary>
+        static void Splash()
+        {
+            GameObject canvas = ScreenCanvas("SplashCanvas");
+            Image image = Obj("SplashImage", canvas.transform, typeof(Image)).GetComponent<Image>();
+            Add<SplashScreen>(canvas, ("splashImage", image), ("textToLocalise", Label("Text", canvas.transform, "Loading")));
+        }
 
         /// <summary>
         /// The embedding app's scene: the platform's root, the app's sounds, the communicator that

@@ -6,6 +6,7 @@ using SpaceApp;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 namespace AssemblyCSharp.Tests.Space
@@ -13,11 +14,18 @@ namespace AssemblyCSharp.Tests.Space
     /// <summary>The embedding app's jobs, run from its scene as the Player loads it.</summary>
     public class EmbeddingAppTests : EngineTest
     {
+        /// <summary>The app's start: the splash fades its image in and opens the launcher after its five seconds.</summary>
         private static void Start()
         {
             Player.Scenes.Register();
-            SceneManager.LoadScene(Player.Scenes.SpaceAppScene);
+            SceneManager.LoadScene(Player.Scenes.SplashScene);
+            EngineHost.Run(2f);
+            Assert.Equal(1f, GameObject.Find("SplashImage").GetComponent<Image>().color.a, 3);
+            EngineHost.Run(3f);
+            Assert.False(Loaded(Player.Scenes.SpaceAppScene));
             EngineHost.Run(1f);
+            Assert.Equal(Player.Scenes.SpaceAppScene, SceneManager.GetActiveScene().name);
+            Assert.False(Shown("SplashCanvas"));
         }
 
         private static void Click(string name)

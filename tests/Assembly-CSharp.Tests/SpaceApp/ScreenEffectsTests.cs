@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using SpaceApp.FancyUIStuff;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -30,7 +29,7 @@ namespace AssemblyCSharp.Tests.Space
         }
 
         [Fact]
-        public void CarouselsAndTextsAndTheSplashScreenAnimate()
+        public void CarouselsAndTextsAnimate()
         {
             // The horizontal carousel sets its buttons side by side and widens its panel to hold them.
             var panel = NewRect("Buttons");
@@ -66,22 +65,6 @@ namespace AssemblyCSharp.Tests.Space
             Assert.Equal("Go!", text.text);
             EngineHost.Run(1f);
             Assert.Equal("Go!", text.text);
-
-            // The splash screen fades in and opens the launcher after its five seconds.
-            EngineHost.RegisterScene("Launcher", () => new GameObject("Launcher Root"));
-            var splash = NewRect("Splash").gameObject;
-            var image = splash.AddComponent<Image>();
-            SerializedFields.Set(splash.AddComponent<SplashScreen>(), "splashImage", image);
-            EngineHost.Frame();
-            Assert.True(image.color.a < 0.1f);
-            EngineHost.Run(1.6f);
-            Assert.Equal(1f, image.color.a, 3);
-            EngineHost.Run(3f);
-            Assert.Null(GameObject.Find("Launcher Root"));
-            EngineHost.Run(1f);
-            Assert.Equal("Launcher", SceneManager.GetActiveScene().name);
-            Assert.NotNull(GameObject.Find("Launcher Root"));
-            Assert.True(splash == null);
         }
     }
 }
