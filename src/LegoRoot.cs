@@ -1,8 +1,10 @@
 // Stand-in for the platform that hosts this app (its root object and services are not part of this
-// project): its tracking records the events, its parental gate asks whoever is at the screen.
+// project): its tracking records the events, its parental gate asks whoever is at the screen, and its
+// settings window is the project's own.
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Core;
 using LEGO.Core.ProductRegistration.Models;
 using LEGO.Core.UI;
 using LEGO.Tracking;
@@ -24,7 +26,12 @@ public class LegoRoot : MonoBehaviour
     [SerializeField] Button parentAnswerButton;
     [SerializeField] Button childAnswerButton;
 
-    [SerializeField] GameObject policyPanel;
+    /// <summary>
+    /// The project's settings window, initialised with the platform's UI manager and configuration.
+    /// </summary>
+    [SerializeField] SettingsWindow settingsWindow;
+    [SerializeField] UIManager uiManager;
+    [SerializeField] UiConfiguration uiConfiguration;
 
     private Action<Result> _gateCallback;
 
@@ -37,7 +44,8 @@ public class LegoRoot : MonoBehaviour
         parentAnswerButton.onClick.AddListener(() => AnswerGate(Result.IsParent));
         childAnswerButton.onClick.AddListener(() => AnswerGate(Result.IsChild));
         parentalGate.SetActive(false);
-        policyPanel.SetActive(false);
+        settingsWindow.Init(uiManager, uiConfiguration);
+        settingsWindow.gameObject.SetActive(false);
     }
 
     private void AnswerGate(Result result)
@@ -84,7 +92,7 @@ public class LegoRoot : MonoBehaviour
     }
 
     /// <summary>
-    /// The hub's panels that this app opens: the parental gate and the policy panel.
+    /// The hub's panels that this app opens: the parental gate and the settings window's policy panel.
     /// </summary>
     private class HubUI : IIntegrationHubUIService
     {
@@ -103,7 +111,7 @@ public class LegoRoot : MonoBehaviour
 
         public void OpenPolicyPanel()
         {
-            _root.policyPanel.SetActive(true);
+            _root.settingsWindow.OpenPolicyPanel();
         }
 
         public event Action WindowOpen;

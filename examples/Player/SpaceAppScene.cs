@@ -1,4 +1,6 @@
+using Core;
 using LEGO.Base;
+using LEGO.Core.UI;
 using LEGO.DBIX;
 using LEGO.DBIX.Model;
 using LEGO.DBIX.UI;
@@ -77,19 +79,27 @@ namespace Player
         }
 
         /// <summary>
-        /// The hosting platform's root with its parental gate (one button per answer) and policy panel.
+        /// The hosting platform's root with its parental gate (one button per answer), its UI manager
+        /// and the settings window with its settings and policy panels, hidden until opened.
         /// </summary>
         static void PlatformRoot()
         {
-            GameObject root = Obj("LegoRoot", null);
+            GameObject root = Obj("LegoRoot", null, typeof(UIManager));
             GameObject gate = Obj("ParentalGate", root.transform);
             Label("Text", gate.transform, "Grown-ups only: are you a parent?");
             Button parent = TextButton("AnswerAsParent", gate.transform, "I am a parent");
             Button child = TextButton("AnswerAsChild", gate.transform, "I am a child");
-            GameObject policy = Obj("PolicyPanel", root.transform);
+            GameObject window = Obj("SettingsWindow", root.transform, typeof(SafeAreaElement));
+            var settings = Obj("SettingsPanel", window.transform, typeof(SettingsPanel)).GetComponent<SettingsPanel>();
+            var policy = Obj("PolicyPanel", window.transform, typeof(PolicyPanel)).GetComponent<PolicyPanel>();
             Label("Text", policy.transform, "Privacy policy and terms of use");
-            TextButton("ClosePolicy", policy.transform, "Close").onClick.AddListener(() => policy.SetActive(false));
-            Add<LegoRoot>(root, ("parentalGate", gate), ("parentAnswerButton", parent), ("childAnswerButton", child), ("policyPanel", policy));
+            TextButton("ClosePolicy", policy.transform, "Close").onClick.AddListener(policy.Close);
+            settings.gameObject.SetActive(false);
+            policy.gameObject.SetActive(false);
+            Add<SettingsWindow>(window, ("safeAreaElements", new[] { Get<SafeAreaElement>(window) }), ("_settingsPanel", settings), ("_policyPanel", policy));
+            Add<LegoRoot>(root, ("parentalGate", gate), ("parentAnswerButton", parent), ("childAnswerButton", child),
+                ("settingsWindow", Get<SettingsWindow>(window)), ("uiManager", Get<UIManager>(root)),
+                ("uiConfiguration", ScriptableObject.CreateInstance<UiConfiguration>()));
         }
 
         /// <summary>

@@ -12,7 +12,7 @@ namespace LEGO.Core.UI
         }
     }
 
-    // Opening shows the panel; closing hides it and raises OnCloseEvent.
+    // Opening shows the panel; closing hides it and raises OnCloseEvent (the policy panel's close only hides it).
     public class SettingsPanel : MonoBehaviour
     {
         public event Action OnCloseEvent;
@@ -42,6 +42,11 @@ namespace LEGO.Core.UI
         public void Open()
         {
             gameObject.SetActive(true);
+        }
+
+        public void Close()
+        {
+            gameObject.SetActive(false);
         }
     }
 }

@@ -134,8 +134,11 @@ namespace AssemblyCSharp.Tests.Space
             Assert.False(Shown("ConfirmDelete"));
             Assert.False(PlayerPrefs.HasKey("mission_0_done"));
 
+            // The legal texts are the settings window's policy panel.
             Click("LegalTexts");
-            Assert.True(Shown("PolicyPanel"));
+            Assert.True(Shown("SettingsWindow/PolicyPanel"));
+            Click("ClosePolicy");
+            Assert.False(Shown("PolicyPanel"));
 
             // Leaving and coming back shows the main panel only.
             Click("MissionsTabButton");
