@@ -50,7 +50,7 @@ public class SettingsManager : MonoBehaviour
 
     public void OnMathProblemAnswered(Result result)
     {
-        // Only a Yes result opens the adult panel; any other answer leaves the screen as it was.
+        // Only the IsParent answer opens the adult panel; any other answer leaves the screen as it was.
         if (result == Result.IsParent)
         {
             adultPanel.SetActive(true);

@@ -27,8 +27,10 @@ namespace Player
                 Console.WriteLine("usage: Player SCENE   (commands on standard input: click, type, slide, drag, pan, pinch, tap, wait, send, show, quit; NAME#N is the N-th object named NAME)");
                 return 2;
             }
-            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.InvariantCulture;
-            CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+            // The machine's culture stays, so the platform sees the device's region; numbers keep ".".
+            var culture = (CultureInfo)CultureInfo.CurrentCulture.Clone();
+            culture.NumberFormat = CultureInfo.InvariantCulture.NumberFormat;
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.CurrentCulture = culture;
             Application.persistentDataPath = Environment.GetEnvironmentVariable("PLAYER_SAVE_DIR") ?? Path.Combine(Path.GetTempPath(), "player-save");
             Scenes.Register();
             SceneManager.LoadScene(args[0]);

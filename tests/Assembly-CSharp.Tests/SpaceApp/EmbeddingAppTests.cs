@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.Linq;
 using LEGO.Core.Localization;
 using LEGO.DBIX;
@@ -90,21 +91,37 @@ namespace AssemblyCSharp.Tests.Space
             {
                 LocalizationManager.Instance.IsChina = false;
                 Settings();
-
-                // In China the reset button is hidden.
-                LocalizationManager.Instance.IsChina = true;
-                EngineHost.Reset();
-                Start();
-                Click("SettingsTabButton");
-                Click("Adults");
-                Click("AnswerAsParent");
-                Assert.True(Shown("AdultSettings"));
-                Assert.False(Shown("DeleteProgress"));
             }
             finally
             {
                 LocalizationManager.Instance.IsChina = china;
             }
+        }
+
+        /// <summary>The Player's output for a session, run as a program under the given locale.</summary>
+        private string RunPlayer(string locale, string session)
+        {
+            var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true };
+            start.ArgumentList.Add(typeof(Player.Program).Assembly.Location);
+            start.ArgumentList.Add(Player.Scenes.SplashScene);
+            start.Environment["LC_ALL"] = locale;
+            start.Environment["PLAYER_SAVE_DIR"] = PersistentPath;
+            using var player = Process.Start(start);
+            player.StandardInput.Write(session);
+            player.StandardInput.Close();
+            string output = player.StandardOutput.ReadToEnd();
+            player.WaitForExit();
+            return output;
+        }
+
+        [Fact]
+        public void TheRegionFollowsTheLocaleAndInChinaTheResetButtonIsHidden()
+        {
+            const string session = "wait 5\nclick SettingsTabButton\nclick Adults\nclick AnswerAsParent\nshow\nquit\n";
+            string china = RunPlayer("zh_CN.UTF-8", session);
+            Assert.Contains("AdultSettings", china);
+            Assert.DoesNotContain("DeleteProgress", china);
+            Assert.Contains("DeleteProgress", RunPlayer("en_US.UTF-8", session));
         }
 
         private static void Settings()
