@@ -44,6 +44,8 @@ namespace Player
         /// </summary>
         static void SpaceAppMain()
         {
+            // A phone app: it runs as the Android player and opens its SKU from its streaming assets.
+            Application.platform = RuntimePlatform.Android;
             PlatformRoot();
             Obj("AudioManager", null, typeof(AudioManager));
 
@@ -55,7 +57,7 @@ namespace Player
                 ("loadingScreen", Get<LoadingScreen>(loadingScreen)), ("loadingScreenLink", LoadingScreenLink),
                 ("popupGUI", popupGUI), ("stepCameraSO", StepCameraSO), ("AudioManager", audio));
             var communicator = Add<DBiXCommunicator>(Obj("DBiXCommunicator", null),
-                ("loadingScreenGo", loadingScreen), ("Environment", BackendEnv.OFFLINE), ("ChosenLocale", "en-us"),
+                ("loadingScreenGo", loadingScreen), ("Environment", BackendEnv.OFFLINE_STREAMING), ("ChosenLocale", "en-us"),
                 ("DbixAppConfig", SpaceAppSettings), ("dbixPopup", popupGUI));
 
             GameObject canvas = Obj("Canvas", null, typeof(Canvas));

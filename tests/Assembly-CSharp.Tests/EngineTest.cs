@@ -13,6 +13,7 @@ namespace AssemblyCSharp.Tests
         {
             EngineHost.Reset();
             Application.persistentDataPath = PersistentPath;
+            Application.platform = RuntimePlatform.LinuxPlayer;
         }
 
         /// <summary>

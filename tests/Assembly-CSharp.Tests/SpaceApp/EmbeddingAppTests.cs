@@ -58,6 +58,8 @@ namespace AssemblyCSharp.Tests.Space
             Assert.False(communicator.enabled);
             Assert.True(EngineHost.RunUntil(() => EngineHost.AllObjects.Count(o => o.name == "SubmodelElement(Clone)" && o.activeInHierarchy) == 2, 30f));
             Assert.True(Shown("ChoosePathUI"));
+            // The phone app's SKU comes from its streaming assets.
+            Assert.Equal(LEGO.Base.BackendEnv.OFFLINE_STREAMING, DbixApplication.Instance.Provider._environment);
             Assert.Contains("navigation dbix:10001 ", tracking.Events);
 
             DbixApplication.Instance.ExitToParentApp();
