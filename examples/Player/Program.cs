@@ -143,7 +143,7 @@ namespace Player
             foreach (var raw in go.GetComponents<RawImage>())
                 text.Append(" rawimage=").Append(raw.texture != null ? raw.texture.name : "none");
             foreach (var button in go.GetComponents<Button>())
-                text.Append(button.interactable ? " [button]" : " [button, off]");
+                text.Append(button.interactable && button.enabled ? " [button]" : " [button, off]");
             foreach (var slider in go.GetComponents<Slider>())
                 text.Append(" [slider ").Append(slider.value).Append('/').Append(slider.maxValue).Append(']');
             foreach (var camera in go.GetComponents<Camera>())

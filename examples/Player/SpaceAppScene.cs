@@ -61,9 +61,11 @@ namespace Player
                 ("DbixAppConfig", SpaceAppSettings), ("dbixPopup", popupGUI));
 
             GameObject canvas = Obj("Canvas", null, typeof(Canvas));
-            GameObject missions = Obj("MissionsTab", canvas.transform);
+            GameObject missions = MissionsScreen(canvas.transform);
             GameObject channel = Obj("LEGOChannelTab", canvas.transform);
-            Button start = TextButton("Sku10001", channel.transform, "10001 House and Car");
+            GameObject skus = Obj("SkuButtons", channel.transform);
+            Add<HorizontalCarousel>(channel, ("panel", (RectTransform)skus.transform), ("btnDistance", 300));
+            Button start = TextButton("Sku10001", skus.transform, "10001 House and Car");
             start.onClick.AddListener(() => communicator.StartDBiX("10001"));
             GameObject settings = SettingsScreen(canvas.transform);
 
@@ -102,6 +104,33 @@ namespace Player
             Add<LegoRoot>(root, ("parentalGate", gate), ("parentAnswerButton", parent), ("childAnswerButton", child),
                 ("settingsWindow", Get<SettingsWindow>(window)), ("uiManager", Get<UIManager>(root)),
                 ("uiConfiguration", ScriptableObject.CreateInstance<UiConfiguration>()));
+        }
+
+        /// <summary>
+        /// The missions tab: the countdown carousel (four timer cards a hundred apart, the second
+        /// lowest in view) with its Next button, the stop button shown while a timer counts down, and
+        /// the indicator that pulses meanwhile.
+        /// </summary>
+        static GameObject MissionsScreen(Transform parent)
+        {
+            GameObject screen = Obj("MissionsTab", parent);
+            GameObject countdown = Obj("Countdown", screen.transform, typeof(RectMask2D));
+            Get<RectMask2D>(countdown).enabled = false;
+            GameObject cards = Obj("Cards", countdown.transform);
+            for (int i = 0; i < 4; i++)
+            {
+                GameObject card = Obj("Timer" + i, cards.transform);
+                ((RectTransform)card.transform).anchoredPosition = new Vector2(0f, -150f + 100f * i);
+                Add<CountdownTimer>(card, ("timeText", Label("Time", card.transform, "")));
+            }
+            var carousel = Add<VerticalCarousel>(countdown, ("panel", (RectTransform)cards.transform));
+            TextButton("NextTimer", screen.transform, "Next").onClick.AddListener(carousel.GoToNextTimer);
+            Button stop = TextButton("StopTimer", screen.transform, "Stop");
+            stop.GetComponent<Image>().color = new Color(1f, 1f, 1f, 0f);
+            stop.enabled = false;
+            stop.gameObject.AddComponent<StopButtonVisibilityListener>();
+            Obj("Indicator", screen.transform, typeof(CanvasGroup), typeof(PulsatingIndicator));
+            return screen;
         }
 
         /// <summary>

@@ -1,7 +1,7 @@
 using System.Linq;
 using SpaceApp.FancyUIStuff;
 using UnityEngine;
-using UnityEngine.SceneManagement;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -16,37 +16,22 @@ namespace AssemblyCSharp.Tests.Space
         private Button _stopButton;
         private CanvasGroup _indicator;
 
-        /// <summary>Four cards a hundred apart, the lowest first; the stop button starts hidden.</summary>
-        private void Build()
+        /// <summary>The missions tab's carousel as the app starts: four cards a hundred apart, the lowest first.</summary>
+        private void Start()
         {
-            var root = new GameObject("Carousel");
-            var panel = new GameObject("Panel");
-            panel.transform.SetParent(root.transform, false);
-            _cards = new RectTransform[4];
-            _timers = new CountdownTimer[4];
-            for (int i = 0; i < 4; i++)
-            {
-                var card = new GameObject("Card" + i);
-                card.transform.SetParent(panel.transform, false);
-                _cards[i] = (RectTransform)card.transform;
-                _cards[i].anchoredPosition = new Vector2(0, -150 + 100 * i);
-                _timers[i] = card.AddComponent<CountdownTimer>();
-                SerializedFields.Set(_timers[i], "seconds", 3);
-            }
-            root.AddComponent<RectMask2D>().enabled = false;
-            _carousel = root.AddComponent<VerticalCarousel>();
-            SerializedFields.Set(_carousel, "panel", (RectTransform)panel.transform);
+            EmbeddingAppTests.Start();
+            _carousel = GameObject.Find("Countdown").GetComponent<VerticalCarousel>();
+            _cards = Enumerable.Range(0, 4).Select(i => (RectTransform)GameObject.Find("Timer" + i).transform).ToArray();
+            _timers = _cards.Select(c => c.GetComponent<CountdownTimer>()).ToArray();
+            _stopImage = GameObject.Find("StopTimer").GetComponent<Image>();
+            _stopButton = _stopImage.GetComponent<Button>();
+            _indicator = GameObject.Find("Indicator").GetComponent<CanvasGroup>();
+        }
 
-            var stop = new GameObject("Stop");
-            _stopImage = stop.AddComponent<Image>();
-            _stopImage.color = new Color(1, 1, 1, 0);
-            _stopButton = stop.AddComponent<Button>();
-            _stopButton.enabled = false;
-            stop.AddComponent<StopButtonVisibilityListener>();
-
-            var indicator = new GameObject("Indicator");
-            _indicator = indicator.AddComponent<CanvasGroup>();
-            indicator.AddComponent<PulsatingIndicator>();
+        private static void Next(float seconds)
+        {
+            Assert.True(UIInput.Click("NextTimer"));
+            EngineHost.Run(seconds);
         }
 
         private float[] Heights() => _cards.Select(c => c.anchoredPosition.y).ToArray();
@@ -69,38 +54,33 @@ namespace AssemblyCSharp.Tests.Space
         [Fact]
         public void NextMovesTheCardsAndTheCardInViewCountsDownWithScrollingLocked()
         {
-            EngineHost.RegisterScene("Countdown Test", Build);
-            SceneManager.LoadScene("Countdown Test");
-            EngineHost.Run(0.2f);
+            Start();
             Assert.True(_carousel.GetComponent<RectMask2D>().enabled);
             Assert.Equal(new[] { false, true, false, false }, InView());
             // Nothing counts down before the first next.
             Assert.True(Pulsates(2.5f));
             Assert.False(_stopButton.enabled);
 
-            _carousel.GoToNextTimer();
-            EngineHost.Run(0.9f);
+            Next(0.9f);
             // Everything one place down, the lowest wrapped to the top; the card now in view counts down.
             Assert.Equal(new[] { 150f, -150f, -50f, 50f }, Heights());
             Assert.Equal(new[] { false, false, true, false }, InView());
             Assert.True(_stopButton.enabled);
             Assert.Equal(1f, _stopImage.color.a, 3);
 
-            _carousel.GoToNextTimer();
-            EngineHost.Run(1f);
+            Next(1f);
             Assert.Equal(new[] { 150f, -150f, -50f, 50f }, Heights());
             Assert.Equal(0f, _indicator.alpha);
-            EngineHost.Run(1.2f);
+            EngineHost.Run(8.2f);
             Assert.Equal(0f, _indicator.alpha);
             Assert.True(_stopButton.enabled);
 
-            // The three seconds run out: the button fades away, the indicator pulses and next works again.
+            // The ten seconds run out: the button fades away, the indicator pulses and next works again.
             EngineHost.Run(1f);
             Assert.False(_stopButton.enabled);
             Assert.Equal(0f, _stopImage.color.a, 3);
             Assert.True(Pulsates(2.5f));
-            _carousel.GoToNextTimer();
-            EngineHost.Run(0.7f);
+            Next(0.7f);
             Assert.Equal(new[] { 50f, 150f, -150f, -50f }, Heights());
             Assert.Equal(new[] { false, false, false, true }, InView());
         }

@@ -16,7 +16,7 @@ namespace AssemblyCSharp.Tests.Space
     public class EmbeddingAppTests : EngineTest
     {
         /// <summary>The app's start: the splash fades its image in and opens the launcher after its five seconds.</summary>
-        private static void Start()
+        internal static void Start()
         {
             Player.Scenes.Register();
             SceneManager.LoadScene(Player.Scenes.SplashScene);
@@ -54,6 +54,9 @@ namespace AssemblyCSharp.Tests.Space
             Assert.True(communicator.enabled);
 
             Click("LEGOChannelTabButton");
+            // The tab's carousel lays its SKU buttons out side by side.
+            Assert.Equal(new Vector2(50, 100), ((RectTransform)GameObject.Find("Sku10001").transform).anchoredPosition);
+            Assert.Equal(300f, ((RectTransform)GameObject.Find("SkuButtons").transform).sizeDelta.x);
             Click("Sku10001");
             Assert.False(communicator.enabled);
             Assert.True(EngineHost.RunUntil(() => EngineHost.AllObjects.Count(o => o.name == "SubmodelElement(Clone)" && o.activeInHierarchy) == 2, 30f));

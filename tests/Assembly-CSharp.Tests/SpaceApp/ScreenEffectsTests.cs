@@ -29,22 +29,10 @@ namespace AssemblyCSharp.Tests.Space
         }
 
         [Fact]
-        public void CarouselsAndTextsAnimate()
+        public void TheTypewriterTypesAndAClickShowsTheWholeText()
         {
-            // The horizontal carousel sets its buttons side by side and widens its panel to hold them.
-            var panel = NewRect("Buttons");
-            panel.sizeDelta = new Vector2(10, 80);
-            for (int i = 0; i < 3; i++) NewRect("Button" + i, panel).gameObject.AddComponent<Button>();
-            var carousel = new GameObject("Horizontal");
-            SerializedFields.Set(carousel.AddComponent<HorizontalCarousel>(), "panel", panel);
-            SerializedFields.Set(carousel.GetComponent<HorizontalCarousel>(), "btnDistance", 120);
-            new GameObject("Events").AddComponent<EventSystem>();
-            EngineHost.Frame();
-            Assert.Equal(new Vector2(50, 100), ((RectTransform)panel.GetChild(0)).anchoredPosition);
-            Assert.Equal(new Vector2(290, 100), ((RectTransform)panel.GetChild(2)).anchoredPosition);
-            Assert.Equal(new Vector2(360, 80), panel.sizeDelta);
-
             // The typewriter types one character at a time, scrolled to the bottom.
+            new GameObject("Events").AddComponent<EventSystem>();
             var scroll = NewRect("Scroll").gameObject.AddComponent<ScrollRect>();
             scroll.verticalNormalizedPosition = 1f;
             var text = NewRect("Story", scroll.transform).gameObject.AddComponent<Text>();
