@@ -7,6 +7,7 @@ using LEGO.DBIX.UI;
 using SpaceApp;
 using SpaceApp.FancyUIStuff;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace Player
@@ -61,6 +62,7 @@ namespace Player
                 ("DbixAppConfig", SpaceAppSettings), ("dbixPopup", popupGUI));
 
             GameObject canvas = Obj("Canvas", null, typeof(Canvas));
+            Obj("EventSystem", null, typeof(EventSystem));
             GameObject missions = MissionsScreen(canvas.transform);
             GameObject channel = Obj("LEGOChannelTab", canvas.transform);
             GameObject skus = Obj("SkuButtons", channel.transform);
@@ -107,7 +109,8 @@ namespace Player
         }
 
         /// <summary>
-        /// The missions tab: the countdown carousel (four timer cards a hundred apart, the second
+        /// The missions tab: the missions (a card for each one ready, its title typed out in a
+        /// scroll view), the countdown carousel (four timer cards a hundred apart, the second
         /// lowest in view) with its Next button, the stop button shown while a timer counts down, and
         /// the indicator that pulses meanwhile.
         /// </summary>
@@ -130,6 +133,10 @@ namespace Player
             stop.enabled = false;
             stop.gameObject.AddComponent<StopButtonVisibilityListener>();
             Obj("Indicator", screen.transform, typeof(CanvasGroup), typeof(PulsatingIndicator));
+            GameObject ready = EngineHost.Prefab("Mission", false);
+            ready.AddComponent<ScrollRect>();
+            Obj("Title", ready.transform, typeof(Text), typeof(TypewriterBehaviour));
+            Add<MissionsTab>(screen, ("readyMissionPrefab", ready));
             return screen;
         }
 

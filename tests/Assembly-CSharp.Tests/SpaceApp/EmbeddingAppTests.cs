@@ -4,6 +4,7 @@ using LEGO.Core.Localization;
 using LEGO.DBIX;
 using SmartWebBrowser;
 using SpaceApp;
+using SpaceApp.Models;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
@@ -71,6 +72,29 @@ namespace AssemblyCSharp.Tests.Space
             Assert.Equal(TabType.LEGOChannel, TabSwitcher.Instance.currentTab);
             Assert.True(Shown("LEGOChannelTab"));
             Assert.False(Shown("LoadingScreen"));
+        }
+
+        [Fact]
+        public void TheMissionsTabLoadsTheShippedMissionsAndTypesTheReadyOnesTitle()
+        {
+            Start();
+            Assert.True(EngineHost.RunUntil(() => Shown("Mission0"), 5f));
+            Assert.False(Shown("Mission1"));
+            // No media player answers here: the video ends as a failed one.
+            Assert.Equal(new[] { "" }, MissionDataHolder.GetMission(0).videos);
+
+            // The title types out in its scroll view, scrolled to the bottom; a click shows it whole.
+            var title = GameObject.Find("Mission0/Title").GetComponent<Text>();
+            var scroll = title.GetComponentInParent<ScrollRect>();
+            scroll.verticalNormalizedPosition = 1f;
+            EngineHost.Run(0.5f);
+            Assert.StartsWith("To", title.text);
+            Assert.NotEqual("To the Moon", title.text);
+            Assert.Equal(0f, scroll.verticalNormalizedPosition);
+            Input.SetMouse(new Vector3(10, 10, 0), 0, true);
+            EngineHost.Frame();
+            Input.SetMouse(new Vector3(10, 10, 0), 0, false);
+            Assert.Equal("To the Moon", title.text);
         }
 
         [Fact]
