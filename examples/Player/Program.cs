@@ -24,11 +24,13 @@ namespace Player
         {
             if (args.Length == 0)
             {
-                Console.WriteLine("usage: Player SCENE   (commands on standard input: click, type, slide, drag, pan, pinch, tap, key, wait, show, quit; NAME#N is the N-th object named NAME)");
+                Console.WriteLine("usage: Player SCENE   (commands on standard input: click, type, slide, drag, pan, pinch, tap, key, wait, send, show, quit; NAME#N is the N-th object named NAME)");
                 return 2;
             }
-            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.InvariantCulture;
-            CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+            // The machine's culture stays, so the platform sees the device's region; numbers keep ".".
+            var culture = (CultureInfo)CultureInfo.CurrentCulture.Clone();
+            culture.NumberFormat = CultureInfo.InvariantCulture.NumberFormat;
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.CurrentCulture = culture;
             Application.persistentDataPath = Environment.GetEnvironmentVariable("PLAYER_SAVE_DIR") ?? Path.Combine(Path.GetTempPath(), "player-save");
             Scenes.Register();
             SceneManager.LoadScene(args[0]);
@@ -89,6 +91,8 @@ namespace Player
                 case "wait":
                     EngineHost.Run(Number(parts[1]));
                     return true;
+                case "send":
+                    return parts.Length > 2 && EngineHost.HostMessage(parts[1], parts[2], parts.Length > 3 ? string.Join(" ", parts.Skip(3)) : null);
                 case "show":
                     Console.Write(Show());
                     return true;
@@ -140,11 +144,11 @@ namespace Player
             foreach (var label in go.GetComponents<TMP_Text>())
                 text.Append(" text=\"").Append(label.text).Append('"');
             foreach (var image in go.GetComponents<Image>())
-                text.Append(" image=").Append(image.sprite != null ? image.sprite.name : "none");
+                text.Append(" image=").Append(image.sprite != null ? image.sprite.name : "none").Append(image.color.a < 1f ? " alpha=" + image.color.a.ToString("0.##") : "");
             foreach (var raw in go.GetComponents<RawImage>())
                 text.Append(" rawimage=").Append(raw.texture != null ? raw.texture.name : "none");
             foreach (var button in go.GetComponents<Button>())
-                text.Append(button.interactable ? " [button]" : " [button, off]");
+                text.Append(button.interactable && button.enabled ? " [button]" : " [button, off]");
             foreach (var slider in go.GetComponents<Slider>())
                 text.Append(" [slider ").Append(slider.value).Append('/').Append(slider.maxValue).Append(']');
             foreach (var camera in go.GetComponents<Camera>())

@@ -1,16 +1,23 @@
+using Core;
 using LEGO.Base;
+using LEGO.Core.UI;
 using LEGO.DBIX;
 using LEGO.DBIX.Model;
 using LEGO.DBIX.UI;
 using SpaceApp;
+using SpaceApp.FancyUIStuff;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace Player
 {
     public static partial class Scenes
     {
-        public const string SpaceAppScene = "SpaceApp";
+        public const string SplashScene = "Splash";
+
+        /// <summary>The embedding app's scene, under the name that its splash screen loads.</summary>
+        public const string SpaceAppScene = "Launcher";
 
         /// <summary>
         /// The embedding app's settings: the player's scenes load beside the app's, so leaving them
@@ -21,12 +28,25 @@ namespace Player
         private static DBIXAppSettings _spaceAppSettings;
 
         /// <summary>
+        /// The embedding app's start: its splash image, which fades in, and its text; after five
+        /// seconds the splash screen opens the launcher.
+        /// </summary>
+        static void Splash()
+        {
+            GameObject canvas = ScreenCanvas("SplashCanvas");
+            Image image = Obj("SplashImage", canvas.transform, typeof(Image)).GetComponent<Image>();
+            Add<SplashScreen>(canvas, ("splashImage", image), ("textToLocalise", Label("Text", canvas.transform, "Loading")));
+        }
+
+        /// <summary>
         /// The embedding app's scene: the platform's root, the app's sounds, the communicator that
         /// starts the player (with the player's application, loading screen and popups), and the
         /// tabs: missions, the LEGOChannel tab with the sample SKU, and the settings screen.
         /// </summary>
         static void SpaceAppMain()
         {
+            // A phone app: it runs as the Android player and opens its SKU from its streaming assets.
+            Application.platform = RuntimePlatform.Android;
             PlatformRoot();
             Obj("AudioManager", null, typeof(AudioManager));
 
@@ -38,13 +58,16 @@ namespace Player
                 ("loadingScreen", Get<LoadingScreen>(loadingScreen)), ("loadingScreenLink", LoadingScreenLink),
                 ("popupGUI", popupGUI), ("stepCameraSO", StepCameraSO), ("AudioManager", audio));
             var communicator = Add<DBiXCommunicator>(Obj("DBiXCommunicator", null),
-                ("loadingScreenGo", loadingScreen), ("Environment", BackendEnv.OFFLINE), ("ChosenLocale", "en-us"),
+                ("loadingScreenGo", loadingScreen), ("Environment", BackendEnv.OFFLINE_STREAMING), ("ChosenLocale", "en-us"),
                 ("DbixAppConfig", SpaceAppSettings), ("dbixPopup", popupGUI));
 
             GameObject canvas = Obj("Canvas", null, typeof(Canvas));
-            GameObject missions = Obj("MissionsTab", canvas.transform);
+            Obj("EventSystem", null, typeof(EventSystem));
+            GameObject missions = MissionsScreen(canvas.transform);
             GameObject channel = Obj("LEGOChannelTab", canvas.transform);
-            Button start = TextButton("Sku10001", channel.transform, "10001 House and Car");
+            GameObject skus = Obj("SkuButtons", channel.transform);
+            Add<HorizontalCarousel>(channel, ("panel", (RectTransform)skus.transform), ("btnDistance", 300));
+            Button start = TextButton("Sku10001", skus.transform, "10001 House and Car");
             start.onClick.AddListener(() => communicator.StartDBiX("10001"));
             GameObject settings = SettingsScreen(canvas.transform);
 
@@ -62,19 +85,59 @@ namespace Player
         }
 
         /// <summary>
-        /// The hosting platform's root with its parental gate (one button per answer) and policy panel.
+        /// The hosting platform's root with its parental gate (one button per answer), its UI manager
+        /// and the settings window with its settings and policy panels, hidden until opened.
         /// </summary>
         static void PlatformRoot()
         {
-            GameObject root = Obj("LegoRoot", null);
+            GameObject root = Obj("LegoRoot", null, typeof(UIManager));
             GameObject gate = Obj("ParentalGate", root.transform);
             Label("Text", gate.transform, "Grown-ups only: are you a parent?");
             Button parent = TextButton("AnswerAsParent", gate.transform, "I am a parent");
             Button child = TextButton("AnswerAsChild", gate.transform, "I am a child");
-            GameObject policy = Obj("PolicyPanel", root.transform);
+            GameObject window = Obj("SettingsWindow", root.transform, typeof(SafeAreaElement));
+            var settings = Obj("SettingsPanel", window.transform, typeof(SettingsPanel)).GetComponent<SettingsPanel>();
+            var policy = Obj("PolicyPanel", window.transform, typeof(PolicyPanel)).GetComponent<PolicyPanel>();
             Label("Text", policy.transform, "Privacy policy and terms of use");
-            TextButton("ClosePolicy", policy.transform, "Close").onClick.AddListener(() => policy.SetActive(false));
-            Add<LegoRoot>(root, ("parentalGate", gate), ("parentAnswerButton", parent), ("childAnswerButton", child), ("policyPanel", policy));
+            TextButton("ClosePolicy", policy.transform, "Close").onClick.AddListener(policy.Close);
+            settings.gameObject.SetActive(false);
+            policy.gameObject.SetActive(false);
+            Add<SettingsWindow>(window, ("safeAreaElements", new[] { Get<SafeAreaElement>(window) }), ("_settingsPanel", settings), ("_policyPanel", policy));
+            Add<LegoRoot>(root, ("parentalGate", gate), ("parentAnswerButton", parent), ("childAnswerButton", child),
+                ("settingsWindow", Get<SettingsWindow>(window)), ("uiManager", Get<UIManager>(root)),
+                ("uiConfiguration", ScriptableObject.CreateInstance<UiConfiguration>()));
+        }
+
+        /// <summary>
+        /// The missions tab: the missions (a card for each one ready, its title typed out in a
+        /// scroll view), the countdown carousel (four timer cards a hundred apart, the second
+        /// lowest in view) with its Next button, the stop button shown while a timer counts down, and
+        /// the indicator that pulses meanwhile.
+        /// </summary>
+        static GameObject MissionsScreen(Transform parent)
+        {
+            GameObject screen = Obj("MissionsTab", parent);
+            GameObject countdown = Obj("Countdown", screen.transform, typeof(RectMask2D));
+            Get<RectMask2D>(countdown).enabled = false;
+            GameObject cards = Obj("Cards", countdown.transform);
+            for (int i = 0; i < 4; i++)
+            {
+                GameObject card = Obj("Timer" + i, cards.transform);
+                ((RectTransform)card.transform).anchoredPosition = new Vector2(0f, -150f + 100f * i);
+                Add<CountdownTimer>(card, ("timeText", Label("Time", card.transform, "")));
+            }
+            var carousel = Add<VerticalCarousel>(countdown, ("panel", (RectTransform)cards.transform));
+            TextButton("NextTimer", screen.transform, "Next").onClick.AddListener(carousel.GoToNextTimer);
+            Button stop = TextButton("StopTimer", screen.transform, "Stop");
+            stop.GetComponent<Image>().color = new Color(1f, 1f, 1f, 0f);
+            stop.enabled = false;
+            stop.gameObject.AddComponent<StopButtonVisibilityListener>();
+            Obj("Indicator", screen.transform, typeof(CanvasGroup), typeof(PulsatingIndicator));
+            GameObject ready = EngineHost.Prefab("Mission", false);
+            ready.AddComponent<ScrollRect>();
+            Obj("Title", ready.transform, typeof(Text), typeof(TypewriterBehaviour));
+            Add<MissionsTab>(screen, ("readyMissionPrefab", ready));
+            return screen;
         }
 
         /// <summary>
