@@ -262,6 +262,16 @@ namespace AssemblyCSharp.Tests.TesterScreen
             Assert.True(UIInput.Click("backButton"));
             Assert.True(EngineHost.RunUntil(BackAtTester, 5f));
 
+            // From streaming assets, where it is not either, the SKU's load fails: the player's scenes stay unloaded.
+            _tester.Environment = BackendEnv.OFFLINE_STREAMING;
+            Press("99999");
+            EngineHost.Run(2f);
+            Assert.True(OnScreen("LoadingScreen"));
+            Assert.False(Loaded(LEGO.DBIX.Scenes.SCENE_DBIX_MAIN));
+            Assert.True(UIInput.Click("backButton"));
+            Assert.True(EngineHost.RunUntil(BackAtTester, 5f));
+            _tester.Environment = BackendEnv.OFFLINE;
+
             string sku = Path.Combine(UseAssetsCopy(), "OfflineFiles", "SKUs", "10001");
             File.WriteAllText(Path.Combine(sku, "10001.xml"), "<sku><models><model name=");
             Press("10001 House and Car");
