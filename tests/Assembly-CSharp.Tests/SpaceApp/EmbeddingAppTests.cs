@@ -95,6 +95,11 @@ namespace AssemblyCSharp.Tests.Space
             EngineHost.Frame();
             Input.SetMouse(new Vector3(10, 10, 0), 0, false);
             Assert.Equal("To the Moon", title.text);
+            // Shown again, it types again.
+            Click("LEGOChannelTabButton");
+            Click("MissionsTabButton");
+            Assert.NotEqual("To the Moon", title.text);
+            Assert.True(EngineHost.RunUntil(() => title.text == "To the Moon", 5f));
         }
 
         [Fact]
