@@ -256,25 +256,22 @@ namespace AssemblyCSharp.Tests.TesterScreen
             Start();
             _tester.skuList.Add(new TesterDBIX.SkuListing { name = "99999", id = "99999" });
             EngineHost.Run(0.1f);
-            Press("99999");
-            EngineHost.Run(2f);
-            Assert.True(OnScreen("LoadingScreen"));
-            Assert.True(UIInput.Click("backButton"));
-            Assert.True(EngineHost.RunUntil(BackAtTester, 5f));
+            WaitsOnTheLoadingScreenWhoseBackButtonLeaves("99999");
 
-            // From streaming assets, where it is not either, the SKU's load fails: the player's scenes stay unloaded.
+            // From streaming assets, where it is not either, the SKU's load fails.
             _tester.Environment = BackendEnv.OFFLINE_STREAMING;
-            Press("99999");
-            EngineHost.Run(2f);
-            Assert.True(OnScreen("LoadingScreen"));
-            Assert.False(Loaded(LEGO.DBIX.Scenes.SCENE_DBIX_MAIN));
-            Assert.True(UIInput.Click("backButton"));
-            Assert.True(EngineHost.RunUntil(BackAtTester, 5f));
+            WaitsOnTheLoadingScreenWhoseBackButtonLeaves("99999");
             _tester.Environment = BackendEnv.OFFLINE;
 
             string sku = Path.Combine(UseAssetsCopy(), "OfflineFiles", "SKUs", "10001");
             File.WriteAllText(Path.Combine(sku, "10001.xml"), "<sku><models><model name=");
-            Press("10001 House and Car");
+            WaitsOnTheLoadingScreenWhoseBackButtonLeaves("10001 House and Car");
+        }
+
+        /// <summary>The preset opens the loading screen but not the player's scenes; the screen's back button leaves.</summary>
+        private void WaitsOnTheLoadingScreenWhoseBackButtonLeaves(string preset)
+        {
+            Press(preset);
             EngineHost.Run(2f);
             Assert.True(OnScreen("LoadingScreen"));
             Assert.False(Loaded(LEGO.DBIX.Scenes.SCENE_DBIX_MAIN));
