@@ -59,6 +59,16 @@ namespace AssemblyCSharp.Tests.TesterScreen
             return shown;
         }
 
+        /// <summary>The popup shows its text with no tiles behind it, and its OK leaves the player for the tester.</summary>
+        private void PopupWhoseOkLeaves(string panel, string text, string tile)
+        {
+            Assert.True(PopupShows(panel));
+            Assert.Contains("TextBody text=\"" + text + "\"", Player.Program.Show());
+            Assert.Equal(0, Tiles(tile));
+            Assert.True(UIInput.Click("OkButton"));
+            Assert.True(EngineHost.RunUntil(BackAtTester, 5f));
+        }
+
         private bool BackAtTester() => !Loaded(LEGO.DBIX.Scenes.SCENE_DBIX_MAIN) && !Loaded(LEGO.DBIX.Scenes.SCENE_DBIX_CYP)
             && _tester.enabled && !_tester.loadingScreenGo.activeSelf && Shows("Button \"10001 House and Car\"");
 
@@ -168,12 +178,7 @@ namespace AssemblyCSharp.Tests.TesterScreen
             Start();
             // The shipped list names 10003 at 9.0, above this app's version.
             Press("10003 Car for a newer app");
-            Assert.True(PopupShows("UpgradeLEGOLifePanel"));
-            Assert.Contains("TextBody text=\"Please update the app to build this set.\"", Player.Program.Show());
-            Assert.Equal(0, Tiles("SubmodelElement"));
-
-            Assert.True(UIInput.Click("OkButton"));
-            Assert.True(EngineHost.RunUntil(BackAtTester, 5f));
+            PopupWhoseOkLeaves("UpgradeLEGOLifePanel", "Please update the app to build this set.", "SubmodelElement");
         }
 
         [Fact]
@@ -287,11 +292,7 @@ namespace AssemblyCSharp.Tests.TesterScreen
             File.WriteAllText(Path.Combine(sku, "car.lxfml"), "<LXFML versionMajor=\"5\" versionMinor=\"4\"><Bricks>");
 
             Press("10002 Car");
-            Assert.True(PopupShows("BrokenLXFMLDataPanel"));
-            Assert.Contains("TextBody text=\"This building instruction could not be read.\"", Player.Program.Show());
-            Assert.Equal(0, Tiles("PathElement"));
-            Assert.True(UIInput.Click("OkButton"));
-            Assert.True(EngineHost.RunUntil(BackAtTester, 5f));
+            PopupWhoseOkLeaves("BrokenLXFMLDataPanel", "This building instruction could not be read.", "PathElement");
         }
     }
 }
