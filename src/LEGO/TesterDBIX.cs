@@ -374,13 +374,14 @@ namespace LEGO
 					customHeaders = AssetProvider.GetAuthHeader()
 				}, null);
                 // Queues only a lookup of the product number; instructions start only after it
-                // completes.
+                // completes, with the SKU and franchise that were checked.
+                string checkedSKUID = _customSKUID, checkedFranchise = _activeFranchise;
                 RequestOperator.Instance.ScheduleSingle(skuAsset, (status, caller) =>
                 {
                     if (status == EntityStatus.Complete)
                     {
                         SetActive(false);
-                        InitDBIXArgs(_customSKUID, _activeFranchise);
+                        InitDBIXArgs(checkedSKUID, checkedFranchise);
                         _errorMessage = "";
                     }
                     else if (caller.IsFailed())

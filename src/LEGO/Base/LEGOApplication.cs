@@ -356,6 +356,7 @@ namespace LEGO.Base
                 connected = false;
             }
 
+            www.Dispose();
             return connected;
         }
         #endregion

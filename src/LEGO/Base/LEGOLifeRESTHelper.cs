@@ -25,9 +25,9 @@ namespace LEGO.Base
 
         public static void CompleteRESTRequest(string receivedData)
         {
-            // Replies have the form "id|status|text"; the text part is read only when the status
-            // is Complete.
-            string[] dataParts = receivedData.Split('|');
+            // Replies have the form "id|status|text"; the text part, which may hold '|' itself, is
+            // read only when the status is Complete.
+            string[] dataParts = receivedData.Split(new[] { '|' }, 3);
 
             if (assetsInProgress.ContainsKey(dataParts[0]))
             {

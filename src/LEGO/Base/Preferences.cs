@@ -1,5 +1,6 @@
 using Assets;
 using System;
+using System.Globalization;
 using System.Xml;
 using UnityEngine;
 
@@ -26,9 +27,8 @@ namespace LEGO.Base
         public float GetPrefAsFloat(string prefPath)
         {
             float result = 0f;
-            // Parsing uses the current culture, so decimal separators in the XML must match the
-            // device locale.
-            if (float.TryParse(GetPrefAsString(prefPath), out result))
+            // The XML writes decimals with a dot, whatever the device locale.
+            if (float.TryParse(GetPrefAsString(prefPath), NumberStyles.Float, CultureInfo.InvariantCulture, out result))
             {
                 return result;
             }

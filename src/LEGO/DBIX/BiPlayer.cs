@@ -1148,8 +1148,8 @@ namespace LEGO.DBIX
             original.SetActive(false);
 
             // The parent is activated for the rebuild so the new variant's renderers are picked
-            // up, and its previous active state is then restored.
-            bool active = variant.transform.parent.gameObject.activeInHierarchy;
+            // up, and its own previous active flag is then restored.
+            bool active = variant.transform.parent.gameObject.activeSelf;
             variant.transform.parent.gameObject.SetActive(true);
 
             variant.GetComponentInParent<StepBrick>().RebuildRenderers();
@@ -1309,9 +1309,11 @@ namespace LEGO.DBIX
             Quaternion prevStepQuaternion = prevStepTransformation.Rotation.UnityValue.ToUnityQuaternion();
             Quaternion currentStepQuarternion = currentStepTransformation.Rotation.UnityValue.ToUnityQuaternion();
 
-            // The Euler difference is taken per axis without wrapping, so 359° against 1° reads as
-            // 358° and crosses any small threshold.
-            Vector3 angleDifference = prevStepQuaternion.eulerAngles - currentStepQuarternion.eulerAngles;
+            // The Euler difference is taken per axis as the shortest angle, so 359° against 1° reads
+            // as 2°.
+            Vector3 angleDifference = new Vector3(Mathf.DeltaAngle(currentStepQuarternion.eulerAngles.x, prevStepQuaternion.eulerAngles.x),
+                                                  Mathf.DeltaAngle(currentStepQuarternion.eulerAngles.y, prevStepQuaternion.eulerAngles.y),
+                                                  Mathf.DeltaAngle(currentStepQuarternion.eulerAngles.z, prevStepQuaternion.eulerAngles.z));
 
             if (Mathf.Abs(angleDifference.x) > _stepCamera.AngleThreshold.x ||
                 Mathf.Abs(angleDifference.y) > _stepCamera.AngleThreshold.y ||

@@ -26,6 +26,7 @@ namespace LEGO.DBIX
 		private bool								resetCamera;
 		private int									bagNumber;
 		private Light								cameraLight;
+		private Material							bagMaterial;
 
 		#region Events
 
@@ -56,11 +57,14 @@ namespace LEGO.DBIX
 			resetCamera								= true;
 
 			// Works on a copy so that the number texture does not change the shared material. Each
-			// call makes a new Material that is not destroyed here.
+			// call makes a new Material and destroys the one made by the call before.
+			if( bagMaterial != null )
+				Destroy( bagMaterial );
 			Material mat							= new Material( originalMaterial.shader );
 			mat.CopyPropertiesFromMaterial( originalMaterial );
 			mat.mainTexture							= openBagData.bagNumberGeneratorLink.bagNumberGenerator.GenerateNumber( bagNumber );
 			openBagData.bagRenderer.material		= mat;
+			bagMaterial								= mat;
 
 			this.bagNumber							= bagNumber;
 

@@ -149,9 +149,9 @@ namespace LEGO.DBIX
 
 		public void Initialize(BoundsTracker boundsTracker)
 		{
-			// The flag is reset before registering, so handlers are always added again here even
-			// if they were already registered.
-			gesturesRegistered = false;
+			// Handlers already registered are removed first, so they are added again here exactly
+			// once.
+			RegisterGestures(false);
 			RegisterGestures();
 
 			_boundsTracker = boundsTracker;

@@ -123,8 +123,11 @@ namespace SpaceApp.Models {
 					continue;
 				}
 
-				// A screen with none of these fields adds no step and no load count.
-				if (item.image == null) continue;
+				// A screen with none of these fields adds no step; it counts as loaded at once.
+				if (item.image == null) {
+					++StuffLoaded;
+					continue;
+				}
 
 				if (item.text == null) {
 

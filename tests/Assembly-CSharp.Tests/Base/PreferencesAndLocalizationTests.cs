@@ -1,3 +1,4 @@
+using System.Globalization;
 using LEGO.Base;
 using LEGO.Base.Assets;
 using UnityEngine;
@@ -14,6 +15,17 @@ namespace AssemblyCSharp.Tests.Base
                 "<offset>1,2.5,-3</offset><names>a,b</names></camera></prefs>");
 
             Assert.Equal(25.5f, prefs.GetPrefAsFloat("camera/fov"));
+            // The same on a device whose locale writes decimals with a comma.
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(25.5f, prefs.GetPrefAsFloat("camera/fov"));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
             Assert.Equal(12, prefs.GetPrefAsInt("camera/steps"));
             Assert.Equal(new Vector3(1f, 2.5f, -3f), prefs.GetPrefAsVector3("camera/offset"));
             Assert.Equal(new[] { "a", "b" }, prefs.GetPrefAsStringArr("camera/names"));

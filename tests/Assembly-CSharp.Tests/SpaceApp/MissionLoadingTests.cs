@@ -32,6 +32,7 @@ namespace AssemblyCSharp.Tests.Space
                     { ""image"": { ""url"": """ + Png("plain", 16) + @""", ""x"": 1, ""y"": 2, ""height"": 120.7 }, ""nextbutton"": { ""x"": 5, ""y"": 6, ""arrow"": true } },
                     { ""image"": { ""url"": """ + Png("texted", 20) + @""", ""x"": 3, ""y"": 4, ""height"": 80 }, ""text"": { ""content"": ""Lift off"", ""width"": 200 }, ""nextbutton"": { ""x"": 7, ""y"": 8 } },
                     { ""camera"": true },
+                    { ""camera"": false },
                     { ""image"": { ""url"": """ + Png("reward", 24) + @""", ""x"": 9, ""y"": 10 }, ""text"": { ""content"": ""Well done"" }, ""badge"": { ""x"": 11, ""y"": 12 } },
                     { ""image"": { ""url"": """ + Png("second", 28) + @""", ""x"": 13, ""y"": 14 }, ""text"": { ""content"": ""Again"" }, ""badge"": { ""x"": 15, ""y"": 16 } }
                 ]

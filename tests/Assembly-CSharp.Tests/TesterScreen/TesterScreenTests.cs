@@ -203,13 +203,16 @@ namespace AssemblyCSharp.Tests.TesterScreen
             Tracking.Instance.TrackCustomExitStep("10001", "House", "Walls", 2);
             Assert.Equal(new[] { "dbix:stepviewclosed productNumber=10001,modelName=House,pathName=Walls,stepNumber=2" }, actions);
 
-            var asset = new XmlAsset(new AssetArgs { baseUrl = new Uri(TestPaths.Sku("")).AbsoluteUri, ID = "10001.xml", addAuthInfo = true });
+            // The reply's text may hold the separator '|' of the reply itself.
+            string recipe = Path.Combine(Directory.CreateDirectory(PersistentPath).FullName, "10001.xml");
+            File.WriteAllText(recipe, File.ReadAllText(TestPaths.Sku("10001.xml")).Replace("\"House\"", "\"House|Home\""));
+            var asset = new XmlAsset(new AssetArgs { baseUrl = new Uri(PersistentPath + "/").AbsoluteUri, ID = "10001.xml", addAuthInfo = true });
             EntityStatus result = EntityStatus.None;
             RequestOperator.Instance.ScheduleSingle(asset, (status, entity) => result = status);
             Assert.True(EngineHost.RunUntil(() => result != EntityStatus.None, 5f));
             Assert.Equal(EntityStatus.Complete, result);
-            Assert.Equal("GET " + new Uri(TestPaths.Sku("10001.xml")).AbsoluteUri, sent);
-            Assert.Equal(File.ReadAllText(TestPaths.Sku("10001.xml")), asset.XmlText);
+            Assert.Equal("GET " + new Uri(recipe).AbsoluteUri, sent);
+            Assert.Equal(File.ReadAllText(recipe), asset.XmlText);
         }
 
         [Fact]

@@ -152,9 +152,16 @@ namespace LEGO.Base.Assets
             ConstructOp();
 
             // Authenticated requests finish later through LEGOLifeRESTHelper.CompleteRESTRequest,
-            // so this coroutine stops here.
+            // so this coroutine stops here; other assets, which cannot be sent that way, fail.
             if (Args.addAuthInfo)
+            {
+                if (!(this is XmlAsset))
+                {
+                    EntityStatus = EntityStatus.FailedData;
+                    FailAsset(onEntityResult);
+                }
                 yield break;
+            }
 
             WebRequest.SendWebRequest();
 

@@ -180,9 +180,9 @@ namespace LEGO.DBILib.Internal
             if (behaviorRoot == null)
                 return new List<Behavior>();
             var behaviors = new List<Behavior>();
-            // Every child element becomes a behavior, keeping its raw attribute collection.
-            // ChildNodes also includes comment and text nodes.
-            foreach (XmlNode node in behaviorRoot.ChildNodes)
+            // Every child element becomes a behavior, keeping its raw attribute collection;
+            // comment and text nodes are skipped.
+            foreach (XmlNode node in behaviorRoot.SelectNodes("*"))
             {
                 var behavior = new Behavior();
                 behavior.Name = node.Name;

@@ -532,9 +532,8 @@ namespace LEGO.DBIX.Model {
 			if(_firstBrickBoundsAdded) {
 				var storedCol = Gizmos.color;
 				Gizmos.color = Color.cyan;
-				// The centre is drawn relative to this transform's position, which is added to the
-				// stored bounds centre.
-				Gizmos.DrawWireCube(this.transform.position + _brickBounds.center, _brickBounds.size);
+				// The stored bounds come from the renderers, so they are already in world space.
+				Gizmos.DrawWireCube(_brickBounds.center, _brickBounds.size);
 				Gizmos.color = storedCol;
 			}
 		}

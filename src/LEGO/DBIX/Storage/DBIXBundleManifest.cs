@@ -122,7 +122,10 @@ namespace LEGO.DBIX.Storage
                                 {
                                     if (map[id].ContainsKey(checksum))
                                     {
-                                        hashStr = map[id][checksum];
+                                        // "nonce" marks an entry without a checksum for this
+                                        // platform, which keeps the random hash.
+                                        if (map[id][checksum] != "nonce")
+                                            hashStr = map[id][checksum];
                                     }
                                     else
                                     {

@@ -107,12 +107,12 @@ namespace LEGO.DBIX.UI
 
         public IEnumerator ShowPreloadingAnimation(Sprite pathSprite, Vector2 imageSize, Vector2 startPosition)
         {
-            runningPreloadAnimation = true;
             loadingVerticalPos = loadingProgressBarPos;
             
-            // Resets the screen with no entity. runningPreloadAnimation is set to true again only
-            // afterwards, so Update keeps skipping progress while the image moves.
+            // Resets the screen with no entity, which clears runningPreloadAnimation; it is set
+            // only afterwards, so Update skips progress while the image moves.
             ShowLoadingScreen(null, false, false);
+            runningPreloadAnimation = true;
             
             canShowKickOffScrceenAnimation = false;
             // Unsubscribes from the collider so no kick-out can start during this transition.

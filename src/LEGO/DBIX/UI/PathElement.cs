@@ -326,6 +326,7 @@ namespace LEGO.DBIX.UI
         private void OnDestroy()
         {
             ResetProgressEvent = null;
+            InputManager.Instance.AnyTouchEnterRecognized -= ClickDetected;
         }
     }
 }

@@ -41,6 +41,7 @@ namespace LEGO.DBIX.UI
         /// </summary>
         protected override void OnDisable()
         {
+            base.OnDisable();
             buttonImage.color = color;
         }
 

@@ -98,8 +98,8 @@ namespace LEGO.DBIX.UI
 
             for (int v = 0; v < transformList.Count; v++)
             {
-                // Start positions are the target x scaled by initialOffset.
-                transformList[v].anchoredPosition = new Vector2(transformList[v].anchoredPosition.x * scrollViewData.initialOffset, transformList[v].anchoredPosition.y);
+                // Start positions are the target x moved by initialOffset, where the slide starts.
+                transformList[v].anchoredPosition = new Vector2(transformList[v].anchoredPosition.x + scrollViewData.initialOffset, transformList[v].anchoredPosition.y);
             }
 
             AnimationCompleteHandler finishedEvent = null;

@@ -141,6 +141,9 @@ namespace LEGO.DBIX.UI
             pathCompleteButton.GetComponent<GameObjectLinkSetter>().SetLink();
             stepPanelUILink.stepPanelUI = this;
             infoPanel.GetComponent<InformationPanel>().OnExitEvent += () => { ToggleInfoPanel(false); };
+            // Holding the more button opens the info panel, while a tap only toggles the button
+            // panel.
+            moreButton.GetComponent<HoldButton>().HoldEvent += () => { ToggleInfoPanel(true); };
             // The next button is added at runtime, so franchise colours reach it without listing
             // it in the inspector.
             changeFranchisePrimaryColorImages.Add(nextButton.gameObject.GetComponent<Image>());
@@ -277,9 +280,6 @@ namespace LEGO.DBIX.UI
 
             moreButton.onClick.RemoveAllListeners();
             moreButton.onClick.AddListener(() => { ToggleMoreButtonsPanel(); });
-            // Holding the more button opens the info panel, while a tap only toggles the button
-            // panel.
-            moreButton.GetComponent<HoldButton>().HoldEvent += () => { ToggleInfoPanel(true); };
 
 
             stepsSlider.onValueChanged.RemoveAllListeners();

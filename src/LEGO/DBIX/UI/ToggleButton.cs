@@ -70,6 +70,7 @@ namespace LEGO.DBIX.UI
         /// Replays the current state on re-enable, since triggers set while inactive were skipped.
         /// </summary>
         protected override void OnEnable() {
+            base.OnEnable();
             SwitchImage(on);
         }
 

@@ -229,8 +229,6 @@ namespace LEGO.DBIX.UI.EOP
             for (int i = 0; i < _bricks.Count; i++)
             {
                 Bounds brickBounds = _bricks[i].StepBrick.BrickBounds;
-                if (brickBounds.size.z > currentDepth)
-                    currentDepth = brickBounds.size.z;
                 // A brick that would pass the width starts a new row. Each row goes down by that
                 // brick's height and back by the deepest brick of the previous row.
                 if (currentPosition.x + brickBounds.size.x > width)
@@ -244,6 +242,8 @@ namespace LEGO.DBIX.UI.EOP
                     rowsWidth.Add(0);
                     rowIndex += 1;
                 }
+                if (brickBounds.size.z > currentDepth)
+                    currentDepth = brickBounds.size.z;
                     
                 // Wrapper pivots are bounds centres, so adding the extents places the min corner
                 // at the cursor.
@@ -304,7 +304,7 @@ namespace LEGO.DBIX.UI.EOP
             Renderer r = newBrickGO.GetComponentInChildren<Renderer>();
             // A fresh material on the sticker shader, carrying the brick's texture over.
             var instance = new Material(stickerEopMaterial.shader);
-            instance.mainTexture = r.material.mainTexture;
+            instance.mainTexture = r.sharedMaterial.mainTexture;
             r.material = instance;
         }
 

@@ -131,16 +131,23 @@ namespace LEGO.DBIX.UI.EOP
         }
 
         /// <summary>
-        /// Unhooks both subscriptions so a later Initialize does not receive step events twice.
+        /// Unhooks both subscriptions so a later Initialize does not receive step events twice,
+        /// and the input handlers of a fullscreen panel or single part so the hidden panel takes
+        /// no more input.
         /// </summary>
         private void OnExitBiPlayer()
         {
             _biPlayer.OnStepConfirmed -= OnStepConfirmed;
             DbixApplication.Instance.OnExitBiPlayer -= OnExitBiPlayer;
+            EnableTapEvent(false);
+            DbixApplication.Instance.DbixUI.BackButtonHandler.RemoveBackButtonAction(BackButtonPressed);
+            InputManager.Instance.LongPressRecognized -= OnLongPressRecognized;
+            InputManager.Instance.FullscreenPanGestureRecognized -= OnPanRecognized;
+            InputManager.Instance.FullscreenPinchGestureRecognized -= OnPinchRecognized;
 
-            // Only a fullscreen panel has moved the camera viewport, so only then is the camera
-            // reset.
-            if (State == EopState.FULLSCREEN)
+            // Only a fullscreen panel, or one still animating toward it, has moved the camera
+            // viewport, so only then is the camera reset.
+            if (State == EopState.FULLSCREEN || animating)
             {
                 _eopCamera.Reset();
             }

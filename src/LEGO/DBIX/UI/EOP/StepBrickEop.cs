@@ -122,6 +122,9 @@ namespace LEGO.DBIX.UI.EOP
 		{
 			SetCounter(visible);
 			gameObject.SetActive(visible);
+			// Hiding stops a running reset, so a later reset may start again.
+			if (!visible)
+				rotationCoroutine = null;
 		}
 		
 		private Quaternion initialRotation;
@@ -147,7 +150,7 @@ namespace LEGO.DBIX.UI.EOP
 				progress += Time.deltaTime / duration;
 				progress = Mathf.Clamp01(progress);
 				relative.ToAngleAxis(out float angle, out Vector3 axis);
-				transform.Rotate(axis, angle * (progress - lastProgress));
+				transform.Rotate(axis, angle * (progress - lastProgress), Space.World);
 				lastProgress = progress;
 			}
 
