@@ -1311,9 +1311,10 @@ namespace LEGO.DBIX
 
             // The Euler difference is taken per axis as the shortest angle, so 359° against 1° reads
             // as 2°.
-            Vector3 angleDifference = new Vector3(Mathf.DeltaAngle(currentStepQuarternion.eulerAngles.x, prevStepQuaternion.eulerAngles.x),
-                                                  Mathf.DeltaAngle(currentStepQuarternion.eulerAngles.y, prevStepQuaternion.eulerAngles.y),
-                                                  Mathf.DeltaAngle(currentStepQuarternion.eulerAngles.z, prevStepQuaternion.eulerAngles.z));
+            Vector3 prevAngles = prevStepQuaternion.eulerAngles, currentAngles = currentStepQuarternion.eulerAngles;
+            Vector3 angleDifference = new Vector3(Mathf.DeltaAngle(currentAngles.x, prevAngles.x),
+                                                  Mathf.DeltaAngle(currentAngles.y, prevAngles.y),
+                                                  Mathf.DeltaAngle(currentAngles.z, prevAngles.z));
 
             if (Mathf.Abs(angleDifference.x) > _stepCamera.AngleThreshold.x ||
                 Mathf.Abs(angleDifference.y) > _stepCamera.AngleThreshold.y ||
