@@ -8,8 +8,8 @@ namespace SmartWebBrowser
 		{
 			// Each using releases its Java reference once launchUrl returns, in reverse order of
 			// creation.
-			using (var advertisingClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
-			using (var activity = advertisingClass.GetStatic<AndroidJavaObject>("currentActivity"))
+			using (var unityPlayerClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
+			using (var activity = unityPlayerClass.GetStatic<AndroidJavaObject>("currentActivity"))
 			using (var chromeTabClass = new AndroidJavaObject("android.support.customtabs.CustomTabsIntent$Builder"))
 			using (var customTabInstance = chromeTabClass.Call<AndroidJavaObject>("build"))
 			using (var uriClass = new AndroidJavaClass("android.net.Uri"))
