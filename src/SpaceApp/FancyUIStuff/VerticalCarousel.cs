@@ -25,18 +25,18 @@ namespace SpaceApp.FancyUIStuff    {
 
         private void OnEnable()
         {
-            Messenger<bool>.AddListener("msgCountdownActive",EnableScrolling);
+            Messenger<bool>.AddListener("msgCountdownActive",DisableScrolling);
         }
 
         private void OnDisable()
         {
-            Messenger<bool>.RemoveListener("msgCountdownActive",EnableScrolling);
+            Messenger<bool>.RemoveListener("msgCountdownActive",DisableScrolling);
         }
 
         /// <summary>
         /// Method can be used either to toggle scrolling on/off
         /// </summary>
-        private void EnableScrolling(bool disabled)
+        private void DisableScrolling(bool disabled)
         {
             countingDown = disabled;
         }
