@@ -52,9 +52,9 @@ namespace UnityEngine.EventSystems
                 .OrderByDescending(c => c.depth);
             foreach (Camera camera in cameras)
             {
-                if (Physics.Raycast(camera.ScreenPointToRay(screen), out RaycastHit hit, float.PositiveInfinity, camera.GetComponent<PhysicsRaycaster>().eventMask.value))
+                if (Physics.Raycast(camera.ScreenPointToRay(screen), out RaycastHit raycastHit, float.PositiveInfinity, camera.GetComponent<PhysicsRaycaster>().eventMask.value))
                 {
-                    pressed = hit.collider.gameObject;
+                    pressed = raycastHit.collider.gameObject;
                     PointerEventData data = new PointerEventData(EventSystem.current) { position = screen };
                     Send<IPointerDownHandler>(pressed, h => h.OnPointerDown(data));
                     return;
