@@ -144,7 +144,7 @@ namespace LEGO.Base.Assets
             {
                 if (!_assetCache[typeof(T)].ContainsKey(optionalName ?? asset.Args.ID))
                 {
-                    _assetCache[typeof(T)].Add(optionalName ?? asset.Args.ID, (Asset)asset);
+                    _assetCache[typeof(T)].Add(optionalName ?? asset.Args.ID, asset);
                 }
                 else
                 {
@@ -200,7 +200,7 @@ namespace LEGO.Base.Assets
             foreach (var desc in descriptions)
             {
                 //Does it already exist in cache?
-                Asset asset = GetAsset<T>(desc.Item1) as Asset;
+                Asset asset = GetAsset<T>(desc.Item1);
 
                 //Not cached, let the provider create it
                 if (asset == null)
