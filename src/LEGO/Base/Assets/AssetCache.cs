@@ -265,9 +265,9 @@ namespace LEGO.Base.Assets
         {
             foreach (var keyValue in _assetCache)
             {
-                foreach (var keyValue2 in keyValue.Value)
+                foreach (var assetKeyValue in keyValue.Value)
                 {
-                    LEGOLogger.LogInfo("ASSET ENTRY TYPE -> " + keyValue.Key + "   NAME -> " + keyValue2.Key);
+                    LEGOLogger.LogInfo("ASSET ENTRY TYPE -> " + keyValue.Key + "   NAME -> " + assetKeyValue.Key);
                 }
             }
         }
