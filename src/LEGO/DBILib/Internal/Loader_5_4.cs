@@ -52,22 +52,22 @@ namespace LEGO.DBILib.Internal
             // Note: Even though the root subbuild has no BIOrientationReference and BIOrientation elements, it
             // is 'orientable', and may have explode groups within it.
 
-            var itemId = new BuildingInstruction
+            var buildingInstruction = new BuildingInstruction
             {
                 Name = parser.ReadString(parentNode, "name"), 
                 Behaviors = ReadBehaviors(node) 
             };
-            itemId.RootSubBuild.Name = parser.ReadString(node, "name");
-            itemId.RootSubBuild.ExplosionArrowColor = parser.ReadString(node, "explosionArrowColor");
-            itemId.RootSubBuild.ExplosionArrowStyle = parser.ReadString(node, "explosionArrowStyle");
-            itemId.RootSubBuild.BICamera = ReadBICamera(node);
-            itemId.RootSubBuild.VisibleElementsCameraFitting = parser.ReadBox(node, "visibleFitting");
-            itemId.RootSubBuild.OrientationReference = ReadBIOrientationReference(node, false);
-            itemId.RootSubBuild.Orientation = parser.ReadBIOrientation(node, false);
-            itemId.RootSubBuild.Steps = ReadSteps(node.SelectSingleNode("Steps"), itemId.RootSubBuild);
+            buildingInstruction.RootSubBuild.Name = parser.ReadString(node, "name");
+            buildingInstruction.RootSubBuild.ExplosionArrowColor = parser.ReadString(node, "explosionArrowColor");
+            buildingInstruction.RootSubBuild.ExplosionArrowStyle = parser.ReadString(node, "explosionArrowStyle");
+            buildingInstruction.RootSubBuild.BICamera = ReadBICamera(node);
+            buildingInstruction.RootSubBuild.VisibleElementsCameraFitting = parser.ReadBox(node, "visibleFitting");
+            buildingInstruction.RootSubBuild.OrientationReference = ReadBIOrientationReference(node, false);
+            buildingInstruction.RootSubBuild.Orientation = parser.ReadBIOrientation(node, false);
+            buildingInstruction.RootSubBuild.Steps = ReadSteps(node.SelectSingleNode("Steps"), buildingInstruction.RootSubBuild);
             // The group systems list is shared with the map rather than copied.
-            itemId.BrickGroupsSystems = loaded.brickGroupSystems;
-            return itemId;
+            buildingInstruction.BrickGroupsSystems = loaded.brickGroupSystems;
+            return buildingInstruction;
         }
 
         private void ReadCameras(XmlNode parentNode)
