@@ -382,18 +382,18 @@ namespace LEGO.DBILib.Internal
             var subBuilds = new List<SubBuild>();
             foreach (XmlNode node in parentNode.SelectNodes("SubBuild"))
             {
-                var item = loaded.AddSubBuild(parser.ReadReference(node, "refID"));
-                subBuilds.Add(item);
-                item.Parent = parent; 
-                item.Name = parser.ReadString(node, "name");
-                item.ExplosionArrowStyle = parser.ReadString(node, "explosionArrowStyle");
-                item.ExplosionArrowColor = parser.ReadString(node, "explosionArrowColor");
-                item.BICamera = ReadBICamera(node);
-                item.VisibleElementsCameraFitting = parser.ReadBox(node, "visibleFitting");
-                item.OrientationReference = ReadBIOrientationReference(node, false);
-                item.Orientation = parser.ReadBIOrientation(node, false);
-                item.Behaviors = ReadBehaviors(node);
-                item.Steps = ReadSteps(node, item);
+                var subBuild = loaded.AddSubBuild(parser.ReadReference(node, "refID"));
+                subBuilds.Add(subBuild);
+                subBuild.Parent = parent; 
+                subBuild.Name = parser.ReadString(node, "name");
+                subBuild.ExplosionArrowStyle = parser.ReadString(node, "explosionArrowStyle");
+                subBuild.ExplosionArrowColor = parser.ReadString(node, "explosionArrowColor");
+                subBuild.BICamera = ReadBICamera(node);
+                subBuild.VisibleElementsCameraFitting = parser.ReadBox(node, "visibleFitting");
+                subBuild.OrientationReference = ReadBIOrientationReference(node, false);
+                subBuild.Orientation = parser.ReadBIOrientation(node, false);
+                subBuild.Behaviors = ReadBehaviors(node);
+                subBuild.Steps = ReadSteps(node, subBuild);
             }
             return subBuilds;
         }
