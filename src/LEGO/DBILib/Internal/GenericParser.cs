@@ -269,18 +269,18 @@ namespace LEGO.DBILib.Internal {
 			if (node == null || node.Attributes[attributeName] == null)
 				return new List<DecorationDescription>();
 			var values = new List<DecorationDescription>();
-			var materials = node.Attributes[attributeName].Value.Split(new [] { ',' });
-			foreach (var material in materials)
+			var decorations = node.Attributes[attributeName].Value.Split(new [] { ',' });
+			foreach (var decoration in decorations)
 			{
-				var parts = material.Split(new [] { ':' });
+				var parts = decoration.Split(new [] { ':' });
 				if (parts.Length == 2)
 				{
-					var surface = new DecorationDescription
+					var description = new DecorationDescription
 						{
 							ImageId = parts[0],
 							SurfaceName = parts[1]
 						};
-					values.Add(surface);
+					values.Add(description);
 				}
 			}
 			return values;
