@@ -63,10 +63,10 @@ namespace LEGO.DBIX.Model
         protected override void ReadRecipe()
         {
             // Expects a root "sku" with a "models" child; a missing node throws.
-            var stuffNode = (_baseEntities[0] as XmlAsset).XmlText.GetXmlDocument().SelectSingleNode("sku").SelectSingleNode("models");
+            var modelsNode = (_baseEntities[0] as XmlAsset).XmlText.GetXmlDocument().SelectSingleNode("sku").SelectSingleNode("models");
             // Index follows document order of the model nodes.
             int index = 0;
-            foreach (XmlNode modelNode in stuffNode.ChildNodes)
+            foreach (XmlNode modelNode in modelsNode.ChildNodes)
             {
                 List<Submodel.Path> paths = new List<Submodel.Path>();
 
@@ -89,12 +89,12 @@ namespace LEGO.DBIX.Model
 
                 // Every child of a model node is taken as a path and must have name and imageUrl
                 // attributes.
-                foreach (XmlNode modelPaths in modelNode.ChildNodes)
+                foreach (XmlNode pathNode in modelNode.ChildNodes)
                 {
                     paths.Add(new Submodel.Path
                     {
-                        PathName = modelPaths.Attributes["name"].Value,
-                        CoverURL = modelPaths.Attributes["imageUrl"].Value
+                        PathName = pathNode.Attributes["name"].Value,
+                        CoverURL = pathNode.Attributes["imageUrl"].Value
                     });
                 }
                 Submodels.Add(model);
