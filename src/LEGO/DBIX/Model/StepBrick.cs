@@ -298,12 +298,12 @@ namespace LEGO.DBIX.Model {
                 //Clone Surface Description
                 var replicatedDescriptions = new List<SurfaceDescription>(surfaceDescriptions);
 
-				var childrenCount = partGO.transform.Find("ColourChangeSurfaces");
-				if(childrenCount != null) {
+				var colourChangeSurfaces = partGO.transform.Find("ColourChangeSurfaces");
+				if(colourChangeSurfaces != null) {
 					// This pads the descriptions so every colour-change child has an entry. Slot 0
 					// is the shell, which is why 1 is added. For example, 3 children and 2
 					// descriptions give 2 extra entries of colour 1 with shiny plastic.
-					int extraMatsCount = childrenCount.childCount - replicatedDescriptions.Count + 1;
+					int extraMatsCount = colourChangeSurfaces.childCount - replicatedDescriptions.Count + 1;
 					if(extraMatsCount < 0) {
 						extraMatsCount = 0;
 					}
@@ -454,13 +454,13 @@ namespace LEGO.DBIX.Model {
 			}
 		}
 
-		public void SetupSticker(GameObject partGO, DecorationDescription decorationDescriptions) {
+		public void SetupSticker(GameObject partGO, DecorationDescription decorationDescription) {
 			//Get the Part game object, then set Decoration
 			var surfaceP = partGO.transform.Find("Shell");
 
 			if(surfaceP != null) {
 				//texture is stickerId
-				var decoAsset = (this.BrickDraft.GetBundleAssetWithID(decorationDescriptions.ImageId)) as DecorationAsset;
+				var decoAsset = (this.BrickDraft.GetBundleAssetWithID(decorationDescription.ImageId)) as DecorationAsset;
 				var mat = MaterialFactory.Instance.ConstructDecorationMaterial(decoAsset.Decoration, false);
 				// The second material slot holds the sticker backface shader.
 				var mats = new Material[2];
@@ -491,8 +491,8 @@ namespace LEGO.DBIX.Model {
             }
 
 
-            var childrenRenderers = this.GetComponentsInChildren<Transform>();
-			foreach(var child in childrenRenderers) {
+            var childTransforms = this.GetComponentsInChildren<Transform>();
+			foreach(var child in childTransforms) {
 				if (child.name.Equals("Shell"))
 				{
 					AddBounds(child.GetComponent<Renderer>().bounds);
