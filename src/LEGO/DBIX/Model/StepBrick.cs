@@ -151,7 +151,6 @@ namespace LEGO.DBIX.Model {
 		/// bone per level, and the walk stops when the bones run out or the chain ends.
 		/// </summary>
 		void SetBoneTransformationRecursively(Transform boneT, Bone[] partBones, ref int idx) {
-			Transform parent = boneT.parent;
 			if(idx < partBones.Length) {
 				boneT.transform.position = partBones[idx].Transformation.Position.UnityValue.ToUnityVector3();
 				boneT.transform.rotation = partBones[idx].Transformation.Rotation.UnityValue.ToUnityQuaternion();
@@ -385,8 +384,7 @@ namespace LEGO.DBIX.Model {
 			//Resetting all surfaces whenever this is invoked
 			var decosP = partGO.transform.Find("DecorationSurfaces");
 			if(decosP != null) {
-				foreach(Transform t in decosP) {
-					var surface = t;
+				foreach(Transform surface in decosP) {
 					surface.gameObject.GetComponent<Renderer>().material = MaterialFactory.Instance.ConstructDecorationMaterial(null, false);
 					surface.gameObject.SetActive(false);
 				}
