@@ -88,7 +88,6 @@ namespace LEGO.DBIX.UI
             scrollViewController.GotoItemDoneEvent += ScrollViewController_GotoItemDoneEvent;
             backButton.onClick.RemoveAllListeners();
             backButton.onClick.AddListener(BackButtonPressed);
-            DbixApplication dbixApp = DbixApplication.Instance;
             // Unsubscribe before subscribing so a second Awake cannot add the handler twice to
             // this static event.
             BiPlayer.BiLoadedWaitingEvent -= BiPlayer_BiLoadedWaitingEvent;
@@ -480,9 +479,7 @@ namespace LEGO.DBIX.UI
 
         private void LoadSubmodelPaths(Submodel submodel)
         {
-            bool success = DbixApplication.Instance.LoadSubModel(submodel);
-
-            if (success)
+            if (DbixApplication.Instance.LoadSubModel(submodel))
             {
                 _state = State.PATH_VIEW;
                 _loadedSubmodel = submodel;

@@ -179,9 +179,7 @@ namespace LEGO.DBIX.UI
             if (DbixApplication.Instance.DbixAppConfig.HasChooseYourPath)
             {
                 string textureName = LEGO.Base.LEGOApplication.Active.AppName + "/FranchiseBackgrounds/" + franchiseDataHolder.backgroundTextureName;
-                LoadingScreen ls = loadingScreenLink.gameObject.GetComponent<LoadingScreen>();
-
-                ls.SetLoadingBackgroundImage(AssetCache.GetLazyLoadResourceEntity<Texture2D>(textureName));
+                loadingScreenLink.gameObject.GetComponent<LoadingScreen>().SetLoadingBackgroundImage(AssetCache.GetLazyLoadResourceEntity<Texture2D>(textureName));
             }
 
             // Runs after the loading background is set and regardless of HasChooseYourPath.

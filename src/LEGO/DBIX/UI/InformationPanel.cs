@@ -20,8 +20,7 @@ namespace LEGO.DBIX.UI
         {
             backButton.onClick.AddListener(Close);
             
-            string versionNumber = DbixApplication.Instance.AppVersion.ToString();
-            versionText.text = versionNumber;
+            versionText.text = DbixApplication.Instance.AppVersion.ToString();
         }
 
         private void OnEnable()

@@ -42,7 +42,6 @@ namespace LEGO.DBIX.UI.EOP
 		{
 			StepBrick.CalculateBounds();
 
-			Bounds b = StepBrick.BrickBounds;
 			initialRotation = transform.rotation;
 		}
 
@@ -138,7 +137,6 @@ namespace LEGO.DBIX.UI.EOP
 			float progress = 0.0f;
 			float lastProgress = 0.0f;
 
-			var currentRotation = transform.rotation;
 			// Taken once at the start; the later steps add up to exactly this turn only if nothing
 			// else rotates the brick meanwhile.
 			Quaternion relative = initialRotation * Quaternion.Inverse(transform.rotation);
