@@ -39,13 +39,13 @@ namespace LEGO.DBIX.UI
         [SerializeField] private PathElement pathElementPrefab;
         [SerializeField] private FranchiseData franchiseDataHolder;
 
+        private Submodel loadedSubmodel;
         /// <summary>
-        /// Despite its name, while a path loads this holds the tapped path index (set in
+        /// While a path loads this holds the tapped path index (set in
         /// LoadBIPathCoroutine), and the back handler restores the path focus from it.
         /// DisplaySubmodels sets it to -1.
         /// </summary>
-        private Submodel loadedSubmodel;
-        private int loadedSubmodelIndex = 0;
+        private int loadingPathIndex = 0;
         private Coroutine loadBIPathCoroutine;
         private Coroutine showLoadAnimationCoroutine;
         private BiProgressTracker _biProgressTracker = null;
@@ -289,7 +289,7 @@ namespace LEGO.DBIX.UI
         private void DisplaySubmodels()
         {
             loadedSubmodel = null;
-            loadedSubmodelIndex = -1;
+            loadingPathIndex = -1;
             ToggleMoreButtonsPanel(false);
 
             // With a single submodel, the submodel list is skipped and its paths open directly at
@@ -395,9 +395,9 @@ namespace LEGO.DBIX.UI
                 case State.LOADING_PATH_VIEW:
                     {
                         Application.targetFrameRate = 60;
-                        // Return focus to the path being loaded. loadedSubmodelIndex holds that
+                        // Return focus to the path being loaded. loadingPathIndex holds that
                         // path index here.
-                        _lastSelectedPathIndex = loadedSubmodelIndex;
+                        _lastSelectedPathIndex = loadingPathIndex;
                         // The same submodel is passed again, so DisplayPaths reuses the elements
                         // and jumps to the focus without animation.
                         DisplayPaths(loadedSubmodel, _lastSelectedSubmodelIndex, true);
@@ -524,7 +524,7 @@ namespace LEGO.DBIX.UI
             // Set before the loading animation starts, so back during the animation takes the
             // LOADING_PATH_VIEW branch.
             _state = State.LOADING_PATH_VIEW;
-            loadedSubmodelIndex = pathIndex;
+            loadingPathIndex = pathIndex;
 
             yield return StartCoroutine(ShowLoadingCoroutine(pathSprite, imageSize, startPosition));
 
