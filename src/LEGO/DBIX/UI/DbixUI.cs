@@ -148,7 +148,7 @@ namespace LEGO.DBIX.UI
         public void SetFranchise(string franchise)
         {
             // set no color as standard.
-            Franchise newcolor = new Franchise { franchiseName = "None",
+            Franchise newFranchise = new Franchise { franchiseName = "None",
                 primaryColor = Color.red, secondaryColor = Color.blue, EOPBackgroundColor = Color.black};
 
             // Matching is a case-insensitive substring test and the first hit wins, so array order
@@ -159,22 +159,22 @@ namespace LEGO.DBIX.UI
                 // A null franchise argument throws here.
                 if (franchise.ToLowerInvariant().Contains(franchizeColorInformation[i].franchiseName.ToLowerInvariant()))
                 {
-                    newcolor = franchizeColorInformation[i];
+                    newFranchise = franchizeColorInformation[i];
                     break;
                 }
             }
 
             // Franchise is a class, so this holds the configured array element itself, not a copy.
             // Changes made through FranchiseInfo alter the serialized entry.
-            currentFranchise = newcolor;
+            currentFranchise = newFranchise;
 
             // Copies every field into the shared data holder, so readers of that holder see the
             // same franchise as FranchiseInfo.
-            franchiseDataHolder.franchiseName = newcolor.franchiseName;
-            franchiseDataHolder.primaryColor = newcolor.primaryColor;
-            franchiseDataHolder.secondaryColor = newcolor.secondaryColor;
-            franchiseDataHolder.EOPBackgroundColor = newcolor.EOPBackgroundColor;
-            franchiseDataHolder.backgroundTextureName = newcolor.backgroundTextureName;
+            franchiseDataHolder.franchiseName = newFranchise.franchiseName;
+            franchiseDataHolder.primaryColor = newFranchise.primaryColor;
+            franchiseDataHolder.secondaryColor = newFranchise.secondaryColor;
+            franchiseDataHolder.EOPBackgroundColor = newFranchise.EOPBackgroundColor;
+            franchiseDataHolder.backgroundTextureName = newFranchise.backgroundTextureName;
 
             if (DbixApplication.Instance.DbixAppConfig.HasChooseYourPath)
             {
@@ -183,7 +183,7 @@ namespace LEGO.DBIX.UI
             }
 
             // Runs after the loading background is set and regardless of HasChooseYourPath.
-            stepPanelUI.SetFranchiseColors(newcolor);
+            stepPanelUI.SetFranchiseColors(newFranchise);
         }
 
         /// <summary>

@@ -163,11 +163,11 @@ namespace LEGO.DBIX.UI
                 || !onboarding.gameObject.activeInHierarchy)
             {
                 var setting = new MoreButtonSetting();
-                var tmp = PlayerPrefsSerializer.Load<MoreButtonSetting>(setting.featurePath);
+                var savedSetting = PlayerPrefsSerializer.Load<MoreButtonSetting>(setting.featurePath);
                 // A missing setting counts as never shown, so the panel opens once on first use
                 // and the flag is saved straight after.
-                if((tmp != null && !tmp.IsFeatureOn())
-                    || tmp == null)
+                if((savedSetting != null && !savedSetting.IsFeatureOn())
+                    || savedSetting == null)
                 {
                     ToggleMoreButtonsPanel();
                     setting.SetFeatureOn(true);

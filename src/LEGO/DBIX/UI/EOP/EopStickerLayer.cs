@@ -29,11 +29,11 @@ namespace LEGO.DBIX.UI.EOP
             float brickScale = stepBrickEop.StepBrick.transform.localScale.x;
             // Inverse of the part's scale, so children sized in world terms are not shrunk or
             // grown by the inherited scale.
-            float padding = 1 / brickScale;
+            float inverseScale = 1 / brickScale;
 
             transform.SetParent(stepBrickEop.transform, true);
             transform.localScale = stepBrick.transform.localScale;
-            stickerNumber.transform.localScale = new Vector3(padding, padding, padding);
+            stickerNumber.transform.localScale = new Vector3(inverseScale, inverseScale, inverseScale);
             stickerNumber.fontSize = fontSize;
             // The brick's draft is assumed to be a StickerDraft; any other draft type throws here.
             stickerNumber.text = (((StickerDraft)stepBrick.BrickDraft).StickerNumber);
@@ -55,7 +55,7 @@ namespace LEGO.DBIX.UI.EOP
 
             float stickerSpriteMargin = (margin * brickScale);
             float bgSpriteHeight = bounds.size.y / Mathf.Sin((90f - cameraAngle) * Mathf.Deg2Rad);
-            Vector2 size = new Vector2(bounds.size.x + (stickerSpriteMargin * 2), bgSpriteHeight + (stickerSpriteMargin * 2)) * padding; //SIZE
+            Vector2 size = new Vector2(bounds.size.x + (stickerSpriteMargin * 2), bgSpriteHeight + (stickerSpriteMargin * 2)) * inverseScale; //SIZE
 
             bgSprite.size = size;
             bgFrameSprite.size = size;
@@ -84,10 +84,10 @@ namespace LEGO.DBIX.UI.EOP
 
         private void OnDrawGizmos()
         {
-            Color tmp = Gizmos.color;
+            Color storedColor = Gizmos.color;
             Gizmos.color = Color.blue;
             Gizmos.DrawWireCube(stickerNumber.transform.position + stickerNumber.bounds.center, stickerNumber.bounds.size);
-            Gizmos.color = tmp;
+            Gizmos.color = storedColor;
         }
     }
 }

@@ -178,10 +178,10 @@ namespace LEGO.DBIX.UI.EOP
 			if (StepBrick != null)
 			{
 				StepBrick.CalculateBounds();
-				Color tmp = Gizmos.color;
+				Color storedColor = Gizmos.color;
 				Gizmos.color = Color.red;
 				Gizmos.DrawWireCube(StepBrick.BrickBounds.center, StepBrick.BrickBounds.size);
-				Gizmos.color = tmp;
+				Gizmos.color = storedColor;
 			}
 		}
 		#endregion
