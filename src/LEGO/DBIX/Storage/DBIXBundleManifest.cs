@@ -93,7 +93,7 @@ namespace LEGO.DBIX.Storage
         {
             string id = asset.Args.ID;
             string bundleName = $"{LEGOApplication.Active.AppName}_{asset.GetType().Name}_{id}";
-            string checksum = "latest";
+            string revision = "latest";
             // Defaults to a fresh random GUID, so a bundle with no manifest checksum gets a new
             // hash on every call.
             string hashStr = Guid.NewGuid().ToString();
@@ -103,9 +103,9 @@ namespace LEGO.DBIX.Storage
             if (AssetProvider.UseBrickRevisions)
             {
                 if (!string.IsNullOrEmpty(asset.Args.Revision))
-                    checksum = asset.Args.Revision;
+                    revision = asset.Args.Revision;
 
-                bundleName = $"{bundleName}_{checksum}";
+                bundleName = $"{bundleName}_{revision}";
 
                             Dictionary<string, Dictionary<string, string>> map = null; // remains null if asset couldn't be matched by types below
 
@@ -120,16 +120,16 @@ namespace LEGO.DBIX.Storage
                             {
                                 if (map.ContainsKey(id))
                                 {
-                                    if (map[id].ContainsKey(checksum))
+                                    if (map[id].ContainsKey(revision))
                                     {
                                         // "nonce" marks an entry without a checksum for this
                                         // platform, which keeps the random hash.
-                                        if (map[id][checksum] != "nonce")
-                                            hashStr = map[id][checksum];
+                                        if (map[id][revision] != "nonce")
+                                            hashStr = map[id][revision];
                                     }
                                     else
                                     {
-                                        LEGOLogger.LogWarning("Brick ID '{0}' not found in manifest for revision '{1}'", id, checksum);
+                                        LEGOLogger.LogWarning("Brick ID '{0}' not found in manifest for revision '{1}'", id, revision);
                                     }
                                 }
                                 else
