@@ -40,14 +40,14 @@ namespace LEGO.DBIX.Model
         #region CompoundXMLAsset implementation
         protected override void PopulateBaseEntities()
         {
-            foreach (var brickDesign in AllPathBricks)
+            foreach (var brick in AllPathBricks)
             {
-                if (brickDesign.IsStickerBrick())
+                if (brick.IsStickerBrick())
                 {
-                    string sheetTag = brickDesign.GetStickerSheet().Id.ToString();
+                    string sheetTag = brick.GetStickerSheet().Id.ToString();
                     // The sheet is requested by a key of SKU, model and sheet ID plus its
                     // revision.
-                    var tag = new Tuple<string, string>(_skuID + "_" + _vxID + "_" + sheetTag, brickDesign.GetStickerSheet().Revision);
+                    var tag = new Tuple<string, string>(_skuID + "_" + _vxID + "_" + sheetTag, brick.GetStickerSheet().Revision);
                     // The bundle request runs for every sticker brick, even when the sheet is
                     // already in the dictionary.
                     Asset sheetAsset = AssetCache.GetAddBundleAssets<StickerSheetAsset>(new[] { tag })[0];
@@ -74,22 +74,22 @@ namespace LEGO.DBIX.Model
 
             if(PathBI != null)
             {
-                foreach (var brickDesign in AllPathBricks)
+                foreach (var brick in AllPathBricks)
                 {
-                    var id = brickDesign.ResourceTag();
+                    var id = brick.ResourceTag();
 
                     BrickDraft brickDraft = null;
                     if (!BrickStore.GetBrickDraft(id, out brickDraft))
                     {
-                        if (brickDesign.IsStickerBrick())
+                        if (brick.IsStickerBrick())
                         {
                             // Relies on PopulateBaseEntities having filled the sheet for this ID;
                             // otherwise the lookup throws.
-                            brickDraft = new StickerDraft(_stickerSheets[brickDesign.GetStickerSheet().Id.ToString()], brickDesign);
+                            brickDraft = new StickerDraft(_stickerSheets[brick.GetStickerSheet().Id.ToString()], brick);
                         }
                         else
                         {
-                            brickDraft = new BrickDraft(brickDesign);
+                            brickDraft = new BrickDraft(brick);
                         }
                         // Drafts are shared through BrickStore, so a brick used by several paths
                         // is created once.
