@@ -66,8 +66,8 @@ namespace LEGO.DBIX
         {
             // Outline width scales with screen width relative to the base width, so it keeps the
             // same look across resolutions.
-            _screenRatioFactor = (float)_halfW / Constants.BASE_WIDTH_FOR_OUTLINE;
-            _baseLine = (float)BaseThickness * _screenRatioFactor;
+            _screenRatioFactor = _halfW / Constants.BASE_WIDTH_FOR_OUTLINE;
+            _baseLine = BaseThickness * _screenRatioFactor;
         }
 
         //When updating outside from a composite, force a rebuild
@@ -224,7 +224,7 @@ namespace LEGO.DBIX
         {
             if (stepCam.CameraInfo == null) { return -1; }
             float zoomFactor = stepCam.CameraInfo.Distance / stepCam.FocusPointDistance;
-            return (int)(Mathf.CeilToInt(_baseLine * zoomFactor) / 2);
+            return Mathf.CeilToInt(_baseLine * zoomFactor) / 2;
         }
 
     }
