@@ -133,7 +133,7 @@ namespace LEGO.DBIX
             {
                 // Worked example: 3 of 10 pairs share a material and there are 7 pieces, giving
                 // 2.1 pieces, rounded up to 3.
-                float percentage = (float)((float)materialCountPair.Value / (float)totalBagBricks);
+                float percentage = (float)materialCountPair.Value / totalBagBricks;
                 float elementCount = (bricksList.Count * percentage);
                 for (int i = 0; i < Mathf.CeilToInt(elementCount); i++)
                 {
