@@ -49,13 +49,11 @@ namespace LEGO.DBIX
 					case BackendEnv.QA: offlineConfigID = "DBIXConfigurationQA"; break;
 					case BackendEnv.LIVE: offlineConfigID = "DBIXConfigurationLIVE"; break;
 				}
-				var asset = AssetFactory<XmlLoader>.Create(new AssetArgs
+				return AssetFactory<XmlLoader>.Create(new AssetArgs
 				{
 					baseUrl = "Text",
 					ID = offlineConfigID
 				}, LoadMethod.RESOURCES);
-				
-				return asset;
 			}
 			
 			// _environment is OFFLINE_STREAMING here, so the switch never changes the ID and the
@@ -70,13 +68,11 @@ namespace LEGO.DBIX
 					case BackendEnv.LIVE: offlineConfigID = "DBIXConfigurationLIVE"; break;
 				}
 				
-				var asset = AssetFactory<XmlLoader>.Create(new AssetArgs
+				return AssetFactory<XmlLoader>.Create(new AssetArgs
 				{
 					baseUrl = "Text",
 					ID = offlineConfigID
 				}, LoadMethod.STREAMING_ASSETS);
-				
-				return asset;
 			}
 
 			//Online mode
