@@ -548,8 +548,7 @@ namespace LEGO.DBIX
 			float heightScaled = DbixApplication.Instance.DbixUI.BottomAreaSize.y * InputManager.Instance.RestrictedAreaScale.y;
 			float h = ((DbixApplication.Instance.DbixUI.StepPanelUI.transform.localScale.y) * 0f);
 
-			float targetDistance = (Screen.height + 2f * Mathf.Max(h, heightScaled)) / Screen.height;
-			return targetDistance;
+			return (Screen.height + 2f * Mathf.Max(h, heightScaled)) / Screen.height;
 		}
 
 		/// <summary>
