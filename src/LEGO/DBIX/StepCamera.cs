@@ -570,14 +570,14 @@ namespace LEGO.DBIX
 
 			Vector3[] corners = new Vector3[]
 			{
-				center + 2f*(cameraRotX + cameraRotY + cameraRotZ),
-				center + 2f*(-cameraRotX - cameraRotY - cameraRotZ),
-				center + 2f*(cameraRotX + cameraRotY - cameraRotZ),
-				center + 2f*(cameraRotX - cameraRotY + cameraRotZ),
-				center + 2f*(-cameraRotX + cameraRotY + cameraRotZ),
-				center + 2f*(cameraRotX - cameraRotY - cameraRotZ),
-				center + 2f*(-cameraRotX + cameraRotY - cameraRotZ),
-				center + 2f*(-cameraRotX - cameraRotY + cameraRotZ),
+				center + minimumExtentsForFittingSize*(cameraRotX + cameraRotY + cameraRotZ),
+				center + minimumExtentsForFittingSize*(-cameraRotX - cameraRotY - cameraRotZ),
+				center + minimumExtentsForFittingSize*(cameraRotX + cameraRotY - cameraRotZ),
+				center + minimumExtentsForFittingSize*(cameraRotX - cameraRotY + cameraRotZ),
+				center + minimumExtentsForFittingSize*(-cameraRotX + cameraRotY + cameraRotZ),
+				center + minimumExtentsForFittingSize*(cameraRotX - cameraRotY - cameraRotZ),
+				center + minimumExtentsForFittingSize*(-cameraRotX + cameraRotY - cameraRotZ),
+				center + minimumExtentsForFittingSize*(-cameraRotX - cameraRotY + cameraRotZ),
 			};
 
 			Vector2[] corners2d = new Vector2[8];
@@ -686,14 +686,14 @@ namespace LEGO.DBIX
 				var camRotZ = Camera.transform.rotation * new Vector3(0f, 0f, 1f);
 
 				//Camera fitting
-				var wCenter0 = (midInHinges + 2f * (camRotX + camRotY + camRotZ));
-				var wCenter1 = (midInHinges + 2f * (-camRotX - camRotY - camRotZ));
-				var wCenter2 = (midInHinges + 2f * (camRotX + camRotY - camRotZ));
-				var wCenter3 = (midInHinges + 2f * (camRotX - camRotY + camRotZ));
-				var wCenter4 = (midInHinges + 2f * (-camRotX + camRotY + camRotZ));
-				var wCenter5 = (midInHinges + 2f * (camRotX - camRotY - camRotZ));
-				var wCenter6 = (midInHinges + 2f * (-camRotX + camRotY - camRotZ));
-				var wCenter7 = (midInHinges + 2f * (-camRotX - camRotY + camRotZ));
+				var wCenter0 = (midInHinges + minimumExtentsForFittingSize * (camRotX + camRotY + camRotZ));
+				var wCenter1 = (midInHinges + minimumExtentsForFittingSize * (-camRotX - camRotY - camRotZ));
+				var wCenter2 = (midInHinges + minimumExtentsForFittingSize * (camRotX + camRotY - camRotZ));
+				var wCenter3 = (midInHinges + minimumExtentsForFittingSize * (camRotX - camRotY + camRotZ));
+				var wCenter4 = (midInHinges + minimumExtentsForFittingSize * (-camRotX + camRotY + camRotZ));
+				var wCenter5 = (midInHinges + minimumExtentsForFittingSize * (camRotX - camRotY - camRotZ));
+				var wCenter6 = (midInHinges + minimumExtentsForFittingSize * (-camRotX + camRotY - camRotZ));
+				var wCenter7 = (midInHinges + minimumExtentsForFittingSize * (-camRotX - camRotY + camRotZ));
 				Gizmos.color = Color.green;
 				Gizmos.DrawSphere(wCenter0, 0.25f);
 				Gizmos.DrawSphere(wCenter1, 0.25f);
