@@ -163,7 +163,7 @@ namespace LEGO.DBIX
 		/// <summary>
 		/// Load sku from asset provider. Sends cancelled state to parent app when SKU cannot be loaded.
 		/// </summary>
-		private void LoadSku(string skuNr, BackendEnv assetProvider)
+		private void LoadSku(string skuNr, BackendEnv environment)
 		{
 			SkuDraft = new SkuDraft(skuNr);
 			if (DbixAppConfig.ShowLoadingScreen)
