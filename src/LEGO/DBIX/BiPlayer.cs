@@ -388,8 +388,7 @@ namespace LEGO.DBIX
                     StepBrick playerBrick = go.AddComponent<StepBrick>();
                     try
                     {
-                        Bag bag = GetBagForBrick(brick);
-                        playerBrick.Bag = bag;
+                        playerBrick.Bag = GetBagForBrick(brick);
                     }
                     catch(Exception e) { }
 
@@ -969,9 +968,7 @@ namespace LEGO.DBIX
         {
             for (int i = _currentStep + 1; i <= _targetStep; i++)
             {
-                Step currentStep = _stepsList[i];
-
-                _addedSteps.Add(currentStep);
+                _addedSteps.Add(_stepsList[i]);
             }
         }
 
@@ -979,9 +976,7 @@ namespace LEGO.DBIX
         {
             for (int i = _currentStep; i > _targetStep; i--)
             {
-                Step currentStep = _stepsList[i];
-
-                _removedSteps.Add(currentStep);
+                _removedSteps.Add(_stepsList[i]);
             }
         }
 
