@@ -1568,7 +1568,7 @@ namespace LEGO.DBIX
             private List<StepBrick> GetBricksBeforeSubBuild()
             {
                 List<Step> steps = subBuild.Parent.Parent.GetSubBuildSteps();
-                List<StepBrick> bricksInThisSubBuild = new List<StepBrick>();
+                List<StepBrick> bricksBeforeSubBuild = new List<StepBrick>();
                 foreach (Step step in steps)
                 {
                     // Steps from the target sub-build's first step onward are skipped, so only
@@ -1584,14 +1584,14 @@ namespace LEGO.DBIX
                         {
                             if (stepBrick.Brick == inBrick.Brick)
                             {
-                                bricksInThisSubBuild.Add(stepBrick);
+                                bricksBeforeSubBuild.Add(stepBrick);
                                 break;
                             }
                         }
                     }
                 }
 
-                return bricksInThisSubBuild;
+                return bricksBeforeSubBuild;
             }
 
             /// <summary>
