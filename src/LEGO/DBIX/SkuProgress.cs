@@ -56,8 +56,7 @@ namespace LEGO.DBIX
             {
                 if (GetSubmodel(skuDraft.Submodels[i]) == null)
                 {
-                    SubmodelProgress sp = new SubmodelProgress(skuDraft.Submodels[i]);
-                    submodelsProgressList.Add(sp);
+                    submodelsProgressList.Add(new SubmodelProgress(skuDraft.Submodels[i]));
                 }
             }
 

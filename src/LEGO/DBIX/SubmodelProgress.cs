@@ -56,8 +56,7 @@ namespace LEGO.DBIX
             {
                 if (GetPath(submodel.Paths[i]) == null)
                 {
-                    PathProgress pp = new PathProgress(submodel.Paths[i]);
-                    pathsProgressList.Add(pp);
+                    pathsProgressList.Add(new PathProgress(submodel.Paths[i]));
                 }
             }
 
