@@ -428,17 +428,17 @@ namespace LEGO.DBIX
             }
         }
 
-        private string PackAssetIssues(List<string> custom, List<string> missingBricks, List<string> missingDecos, List<string> missingStickers, List<string> missingLXFMLData)
+        private string PackAssetIssues(List<string> custom, List<string> bricks, List<string> decos, List<string> stickers, List<string> lxfmlData)
         {
             int errors = 0;
             string builder = "";
 
             // Pack custom messages first
             PackAssetList(ref builder, ref errors, custom, 'C');
-            PackAssetList(ref builder, ref errors, missingBricks,       'B');
-            PackAssetList(ref builder, ref errors, missingDecos,        'D');
-            PackAssetList(ref builder, ref errors, missingStickers,     'S');
-            PackAssetList(ref builder, ref errors, missingLXFMLData,    'L');
+            PackAssetList(ref builder, ref errors, bricks,              'B');
+            PackAssetList(ref builder, ref errors, decos,               'D');
+            PackAssetList(ref builder, ref errors, stickers,            'S');
+            PackAssetList(ref builder, ref errors, lxfmlData,           'L');
 
             // This drops the trailing comma. For example, one custom "x" and bricks "3001", "3002"
             // give "3,_errors,Cx,B3001,B3002". The list part holds at most DICTIONARY_LIMIT - 1
