@@ -99,7 +99,7 @@ namespace LEGO.DBIX
 		/// <summary>
 		/// Kept sorted by camera depth, highest first, so the topmost camera claims a touch.
 		/// </summary>
-		private List<InputZone> _camerasList;
+		private List<InputZone> _inputZones;
 		
 		private TKRect _inputRestrictedArea; // Area in which the restriction are applied
         private TKRect _inputFullscreenArea; // Full screen area
@@ -150,7 +150,7 @@ namespace LEGO.DBIX
                 Instance = this;
             }
             
-            _camerasList = new List<InputZone>();
+            _inputZones = new List<InputZone>();
         }
         
 	
@@ -270,21 +270,21 @@ namespace LEGO.DBIX
         /// Duplicates are ignored. After each change the list is sorted again by camera depth,
         /// largest first.
         /// </summary>
-        public void AddInputZone(InputZone inputCamera)
+        public void AddInputZone(InputZone inputZone)
         {
-            if(!_camerasList.Contains(inputCamera))
+            if(!_inputZones.Contains(inputZone))
             {
-                _camerasList.Add(inputCamera);
-                _camerasList.Sort((x, y) => y.camera.depth.CompareTo(x.camera.depth));
+                _inputZones.Add(inputZone);
+                _inputZones.Sort((x, y) => y.camera.depth.CompareTo(x.camera.depth));
             }
         }
 
-        public void RemoveInputZone(InputZone inputCamera)
+        public void RemoveInputZone(InputZone inputZone)
         {
-            if(_camerasList.Contains(inputCamera))
+            if(_inputZones.Contains(inputZone))
             {
-                _camerasList.Remove(inputCamera);
-                _camerasList.Sort((x, y) => y.camera.depth.CompareTo(x.camera.depth));
+                _inputZones.Remove(inputZone);
+                _inputZones.Sort((x, y) => y.camera.depth.CompareTo(x.camera.depth));
             }
         }
 
@@ -434,13 +434,13 @@ namespace LEGO.DBIX
 		/// </summary>
 		private Zone GetInputCameraZone(Vector2 position)
 		{
-			for (int i = 0; i < _camerasList.Count; i++)
+			for (int i = 0; i < _inputZones.Count; i++)
 			{
-				if (_camerasList[i].camera.isActiveAndEnabled)
+				if (_inputZones[i].camera.isActiveAndEnabled)
 				{
-					if (_camerasList[i].camera.pixelRect.Contains(position) && ((LockedZone & _camerasList[i].zone) == 0))
+					if (_inputZones[i].camera.pixelRect.Contains(position) && ((LockedZone & _inputZones[i].zone) == 0))
 					{
-						return _camerasList[i].zone;
+						return _inputZones[i].zone;
 					}
 				}
 			}
