@@ -530,8 +530,8 @@ namespace LEGO.DBIX
 		public void LoadDbixScene(System.Action doneCallback)
 		{
 
-			var somOp = SceneManager.LoadSceneAsync(Scenes.SCENE_DBIX_MAIN, DbixAppConfig.LoadScenesAdditively ? LoadSceneMode.Additive : LoadSceneMode.Single);
-			somOp.completed += op1 =>
+			var loadOp = SceneManager.LoadSceneAsync(Scenes.SCENE_DBIX_MAIN, DbixAppConfig.LoadScenesAdditively ? LoadSceneMode.Additive : LoadSceneMode.Single);
+			loadOp.completed += op1 =>
 			{
 				SetupDependencies();
 				if (DbixAppConfig.HasChooseYourPath)
@@ -565,8 +565,8 @@ namespace LEGO.DBIX
 			// unloaded; otherwise an entry scene replaces everything.
 			if (DbixAppConfig.LoadScenesAdditively)
 			{
-				var somOp = SceneManager.UnloadSceneAsync(Scenes.SCENE_DBIX_MAIN);
-				somOp.completed += op =>
+				var unloadOp = SceneManager.UnloadSceneAsync(Scenes.SCENE_DBIX_MAIN);
+				unloadOp.completed += op =>
 				{
 					if (DbixAppConfig.HasChooseYourPath)
 					{
