@@ -10,8 +10,8 @@ namespace SmartWebBrowser
 			// creation.
 			using (var unityPlayerClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
 			using (var activity = unityPlayerClass.GetStatic<AndroidJavaObject>("currentActivity"))
-			using (var chromeTabClass = new AndroidJavaObject("android.support.customtabs.CustomTabsIntent$Builder"))
-			using (var customTabInstance = chromeTabClass.Call<AndroidJavaObject>("build"))
+			using (var customTabsBuilder = new AndroidJavaObject("android.support.customtabs.CustomTabsIntent$Builder"))
+			using (var customTabInstance = customTabsBuilder.Call<AndroidJavaObject>("build"))
 			using (var uriClass = new AndroidJavaClass("android.net.Uri"))
 			using (var uriObj = uriClass.CallStatic<AndroidJavaObject>("parse", url))
 			{
