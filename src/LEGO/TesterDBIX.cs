@@ -246,11 +246,11 @@ namespace LEGO
             int fontSz = 20;
             if (Screen.width > Screen.height)
             {  // landscape
-                fontSz = (int)((((float)Screen.height) / 1080.0f) * FontSize);
+                fontSz = (int)((Screen.height / 1080.0f) * FontSize);
             }
             else
             {
-                fontSz = (int)((((float)Screen.width) / 1080.0f) * FontSize);
+                fontSz = (int)((Screen.width / 1080.0f) * FontSize);
             }
 
             GUI.skin.button.fontSize = fontSz;
