@@ -50,10 +50,10 @@ namespace SpaceApp.FancyUIStuff
             }
         }
 
-        protected void Pulse(bool state)
+        protected void Pulse(bool countdownActive)
         {
-            _shouldPulsate  = !state;
-            _fading = state;
+            _shouldPulsate  = !countdownActive;
+            _fading = countdownActive;
         }
     }
 }
